@@ -365,8 +365,8 @@ namespace PaintBoll2
 
             // Index 0 is gamer one and index 1 gamer two throughout, including scoring in
             // manageOverAndOutProcedure; fewer than two active controllers throws here.
-            controllingPlayer = ScreenManager.ActiveControllers[0];
-            subordinatePlayer = ScreenManager.ActiveControllers[1];
+            controllingPlayer = (PlayerIndex)ScreenManager.ActiveControllers[0];
+            subordinatePlayer = (PlayerIndex)ScreenManager.ActiveControllers[1];
 
             // Create the viewport so that pictures are centralized, proportionate and
             // fill the screen.
@@ -1016,13 +1016,13 @@ namespace PaintBoll2
                 ScreenManager.LevelWinner = 0;
                 // ActiveControllers[0] is the controlling player, matching index 0 used by
                 // LoadContent.
-                gamer = Gamer.SignedInGamers[ScreenManager.ActiveControllers[0]];
+                gamer = Gamer.SignedInGamers[(PlayerIndex)ScreenManager.ActiveControllers[0]];
             }
             else
             {
                 ScreenManager.Gamer2Score++;  //Increment the score of gamer 2.
                 ScreenManager.LevelWinner = 1;
-                gamer = Gamer.SignedInGamers[ScreenManager.ActiveControllers[1]];
+                gamer = Gamer.SignedInGamers[(PlayerIndex)ScreenManager.ActiveControllers[1]];
             }
             gamerScores = ScreenManager.Gamer1Score + " : " + ScreenManager.Gamer2Score;  
             ScreenManager.mercuryEffectStarTrail.Trigger(triggerPosition);

@@ -166,8 +166,8 @@ namespace PaintBoll2
 
             // Index 0 is Gamer 1 and index 1 is Gamer 2 everywhere on this screen, including the
             // winner lookup.
-            controllingPlayer = ScreenManager.ActiveControllers[0];
-            subordinatePlayer = ScreenManager.ActiveControllers[1];
+            controllingPlayer = (PlayerIndex)ScreenManager.ActiveControllers[0];
+            subordinatePlayer = (PlayerIndex)ScreenManager.ActiveControllers[1];
             vp = ScreenManager.GraphicsDevice.Viewport;
 
             gamerScores = ScreenManager.Gamer1Score.ToString() + " : " + ScreenManager.Gamer2Score.ToString();
@@ -1071,14 +1071,14 @@ namespace PaintBoll2
                 ScreenManager.LevelWinner = 0; // Mercy ain't happening on this level, going out with a bang!
 
                 // The gamertag stays empty when the winner's controller has no signed-in profile.
-                winningGamerObject = Gamer.SignedInGamers[ScreenManager.ActiveControllers[0]];
+                winningGamerObject = Gamer.SignedInGamers[(PlayerIndex)ScreenManager.ActiveControllers[0]];
             }
             else
             {
                 ScreenManager.Gamer2Score++;
                 ScreenManager.LevelWinner = 1;      // Mercy ain't happening on this level, going out with a bang!
 
-                winningGamerObject = Gamer.SignedInGamers[ScreenManager.ActiveControllers[1]];
+                winningGamerObject = Gamer.SignedInGamers[(PlayerIndex)ScreenManager.ActiveControllers[1]];
             }
 
             gamerScores = ScreenManager.Gamer1Score.ToString() + " : " + ScreenManager.Gamer2Score.ToString();

@@ -7,9 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Storage;
-using SynapseGaming.LightingSystem;
-using AvatarCustomAnimation;
 using SynapseGaming.LightingSystem.Core;
 #endregion
 
