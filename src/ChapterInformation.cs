@@ -198,12 +198,8 @@ namespace PaintBoll2
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
-            // Base update runs first so IsActive and TransitionAlpha are current before they are
-            // used below.
+            // Base update runs first so IsActive is current before it is used below.
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
-            // The fade is two thirds of the transition alpha: at full alpha 255 it gives 170, so
-            // the screens below stay faintly visible.
-            ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3); //just to make it darken a little out of view of the pop-up.
 
             // Input sampling and both timers advance only while this screen is active.
             if (IsActive)
@@ -244,6 +240,10 @@ namespace PaintBoll2
         /// <param name="gameTime"></param>
         public override void Draw(GameTime gameTime)
         {
+            // The fade is two thirds of the transition alpha: at full alpha 255 it gives 170, so
+            // the screens below stay faintly visible.
+            ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3); //just to make it darken a little out of view of the pop-up.
+
             spriteBatch.Begin();
 
             MenuBlock.Draw(spriteBatch);

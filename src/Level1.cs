@@ -848,8 +848,8 @@ namespace PaintBoll2
                         if (Gamer2HitLevel >= 100) //Gamer already covered by paint. Game over.
                         {
                             // The bullet loop keeps running after the level ends this frame, so
-                            // further hits in the same update can still raise the hit level and
-                            // call this again, scoring twice.
+                            // further hits in the same update can still raise the hit level; the
+                            // chapter is scored once.
                             manageOverAndOutProcedure(Gamer1.Position, 0);
                         }
                         index.Visible = false;   //Paintball disappears on contact
@@ -1006,6 +1006,9 @@ namespace PaintBoll2
         /// <param name="winningGamer">Index of of the gamer that has won the level.</param>
         private void manageOverAndOutProcedure(Vector2 triggerPosition, int winningGamer)
         {
+            // A chapter ends once: a later hit in the same update does not score it again.
+            if (currentGameState == GameState.OverAndOut)
+                return;
             // Stays null if the winner's pad has no signed-in profile, leaving the gamertag empty
             // in the popup.
             SignedInGamer gamer = null;

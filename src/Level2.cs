@@ -1112,6 +1112,9 @@ namespace PaintBoll2
         /// <param name="winningGamer"></param>
         private void manageOverAndOutProcedure(Vector2 triggerPosition, int winningGamer)
         {
+            // A chapter ends once: a later hit in the same update does not score it again.
+            if (currentGameState == GameState.OverAndOut)
+                return;
             SignedInGamer winningPlayer;
 
             // update gamer scores

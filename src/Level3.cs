@@ -979,6 +979,9 @@ namespace PaintBoll2
         /// </summary>
         private void manageOverAndOutProcedure(Vector2 triggerPosition, int winningGamer)
         {
+            // A chapter ends once: a later hit in the same update does not score it again.
+            if (currentGameState == GameState.OverAndOut)
+                return;
             SignedInGamer winner;
             string winnerGamertag = string.Empty;
 

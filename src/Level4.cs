@@ -1063,6 +1063,9 @@ namespace PaintBoll2
         /// </summary>
         private void manageOverAndOutProcedure(Vector2 triggerPosition, int winningGamer)
         {
+            // A chapter ends once: a later hit in the same update does not score it again.
+            if (currentGameState == GameState.OverAndOut)
+                return;
             SignedInGamer winningGamerObject = null;
             string winningGamerTag = String.Empty;
             if (winningGamer == 0)

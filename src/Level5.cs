@@ -1049,6 +1049,9 @@ namespace PaintBoll2
         // Activates the end-of-the-level popup window
         private void manageOverAndOutProcedure(Vector2 triggerPosition, int winningGamer)
         {
+            // A chapter ends once: a later hit in the same update does not score it again.
+            if (currentGameState == GameState.OverAndOut)
+                return;
             SignedInGamer winnerGamerTag;
             string winnerGamerTagString = String.Empty;
 

@@ -546,8 +546,8 @@ namespace PaintBoll2
                         if (Gamer2HitLevel >= 100)
                         {
                             // The hit handling still runs after the round ends, so the bullet
-                            // hides and the effect plays. A later bullet in the same loop can
-                            // still call this again within the frame.
+                            // hides and the effect plays. A later bullet in the same loop still
+                            // calls this within the frame, but the round is scored once.
                             manageOverAndOutProcedure(Gamer1.Position, 0);
                         }
                         bullet.Visible = false;
@@ -629,6 +629,9 @@ namespace PaintBoll2
         /// </summary>
         private void manageOverAndOutProcedure(Vector2 triggerPosition, int winningGamer)
         {
+            // A chapter ends once: a later hit in the same update does not score it again.
+            if (currentGameState == GameState.OverAndOut)
+                return;
             SignedInGamer gamer = null;
             String winningGamerGamerTag = String.Empty;
 

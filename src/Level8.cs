@@ -699,8 +699,8 @@ namespace PaintBoll2
                         GamePad.SetVibration(subordinatePlayer, currentVibration, currentVibration);
                         Gamer2HitLevel += this.ScreenManager.SplashIncrement;
                         // The round can end here while the loop keeps going. Later hits in the
-                        // same frame can score again, because the over state is only checked at
-                        // the top of Update.
+                        // same frame still land, because the over state is only checked at the
+                        // top of Update, but the round is scored once.
                         if(Gamer2HitLevel >= 100)
                         {
                             manageOverAndOutProcedure(Gamer1.Position, 0);   
@@ -1041,6 +1041,9 @@ namespace PaintBoll2
         /// </summary>
         private void manageOverAndOutProcedure(Vector2 triggerPosition, int winningGamer)
         {
+            // A chapter ends once: a later hit in the same update does not score it again.
+            if (currentGameState == GameState.OverAndOut)
+                return;
             SignedInGamer theGamer;
             string realGamerName = "";
             string completePromptWording = "";

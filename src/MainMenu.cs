@@ -65,11 +65,24 @@ namespace PaintBoll2
         PlayerIndex indexShowingIntentToEnroll;
         bool playerIsShowingIntentToEnroll;
         int playerShowingIntentToEnrollIsTrainee1OrTrainee2;
+        bool waitForRelease;
 
         public override void HandleInput(InputState input)
         {
             if (input == null)
                 throw new ArgumentNullException("input");
+
+            // An A or B still held from closing the screen that had the focus (a pop-up,
+            // OtherTitles) is no menu press: the menu waits until it is let go. The purchase
+            // pop-up has closed itself by then, so its flag goes too.
+            if (waitForRelease)
+            {
+                for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
+                    if (GamePad.GetState(i).Buttons.A == ButtonState.Pressed || GamePad.GetState(i).Buttons.B == ButtonState.Pressed)
+                        return;
+                waitForRelease = false;
+                isThereAPurchaseIssue = false;
+            }
 
             for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
             {
@@ -304,6 +317,8 @@ namespace PaintBoll2
                                                        bool coveredByOtherScreen)
         {
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+            if (otherScreenHasFocus)
+                waitForRelease = true;
             // Dims whatever is behind this screen to two thirds of the transition alpha.
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
 

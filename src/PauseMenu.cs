@@ -1,7 +1,5 @@
 #region Using Statements
-using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 #endregion
 
@@ -11,13 +9,11 @@ namespace PaintBoll2
     /// Pop-up over a paused level or the hub: Start or A resumes, B quits to the main menu. It
     /// says so when a controller was disconnected.
     /// </summary>
-    public class PauseMenu : GameScreen
+    public class PauseMenu : MessageBoxScreen
     {
         public PauseMenu()
+            : base("Paused")
         {
-            IsPopup = true;
-
-            TransitionOnTime = TimeSpan.FromSeconds(0.2);
         }
 
         public override void HandleInput(InputState input)
@@ -36,23 +32,12 @@ namespace PaintBoll2
 
         public override void Draw(GameTime gameTime)
         {
-            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            SpriteFont font = ScreenManager.Font;
-
-            ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
-
-            string message = ScreenManager.ThrownoutBecauseOfControllerDisconnect
+            message = ScreenManager.ThrownoutBecauseOfControllerDisconnect
                 ? "A controller was disconnected. Reconnect it to go on."
                 : "Paused";
             message += "\nStart or A: resume    B: quit to the main menu";
 
-            Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
-            Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
-            Vector2 textPosition = (viewportSize - font.MeasureString(message)) / 2;
-
-            spriteBatch.Begin();
-            spriteBatch.DrawString(font, message, textPosition, new Color(255, 255, 255, TransitionAlpha));
-            spriteBatch.End();
+            base.Draw(gameTime);
         }
     }
 }

@@ -41,6 +41,7 @@ namespace PaintBoll2
         int entryTime;
         int elapsedSeconds;
         int holdMe = 1;
+        bool waitForRelease;
         #endregion
 
         #region Initialization
@@ -56,6 +57,16 @@ namespace PaintBoll2
         public override void HandleInput(InputState input)
         {
             if (input == null) throw new ArgumentNullException("input");
+            // A B or X still held from closing the pop-up is no press here: input waits until it
+            // is let go. The pop-up has closed itself by then, so its flag goes too.
+            if (waitForRelease)
+            {
+                for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
+                    if (GamePad.GetState(i).Buttons.B == ButtonState.Pressed || GamePad.GetState(i).Buttons.X == ButtonState.Pressed)
+                        return;
+                waitForRelease = false;
+                isThereAPurchaseIssue = false;
+            }
             // Iterate through the controllers.
             for (PlayerIndex index = (PlayerIndex)0; ((int)index) <= 3; index++)
             {
@@ -119,6 +130,8 @@ namespace PaintBoll2
                                                        bool coveredByOtherScreen)
         {
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+            if (otherScreenHasFocus)
+                waitForRelease = true;
             // Dims whatever screen lies beneath this popup to two thirds of the transition alpha.
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
 

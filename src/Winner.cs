@@ -591,6 +591,7 @@ namespace PaintBoll2
                         //The gamers Controlling Player's controller has been disconnected
                         //Pause the game
                         this.isGamePaused = true;
+                        ScreenManager.ThrownoutBecauseOfControllerDisconnect = true;
                         ScreenManager.AddScreen(new PauseMenu());
                         return;
                     }
@@ -616,6 +617,7 @@ namespace PaintBoll2
                         //The gamers Subordinate Player's controller has been disconnected
                         //Pause the game
                         this.isGamePaused = true;
+                        ScreenManager.ThrownoutBecauseOfControllerDisconnect = true;
                         ScreenManager.AddScreen(new PauseMenu());
                         return;
                     }
