@@ -35,7 +35,6 @@ namespace SynapseGaming.LightingSystem.Core
     /// </summary>
     public enum ObjectType
     {
-        Static,
         Dynamic
     }
 

@@ -20,31 +20,11 @@ namespace SynapseGaming.LightingSystem.Lights
     }
 
     /// <summary>
-    /// A light shining from a point in all directions.
+    /// A light of the scene; the stand-in keeps only whether it is on.
     /// </summary>
     public class PointLight : ILight, IEditorObject
     {
-        public string Name { get; set; } = "";
         public bool Enabled { get; set; } = true;
-        public Vector3 DiffuseColor { get; set; } = Vector3.One;
-        public float Intensity { get; set; } = 1.0f;
-        public Vector3 Position { get; set; }
-        public float Radius { get; set; } = 100.0f;
-        public ShadowType ShadowType { get; set; } = ShadowType.None;
-
-        [ContentSerializerIgnore]
-        public bool AffectedInCode { get; set; }
-    }
-
-    /// <summary>
-    /// A light lighting everything evenly.
-    /// </summary>
-    public class AmbientLight : ILight, IEditorObject
-    {
-        public string Name { get; set; } = "";
-        public bool Enabled { get; set; } = true;
-        public Vector3 DiffuseColor { get; set; } = Vector3.One;
-        public float Intensity { get; set; } = 1.0f;
 
         [ContentSerializerIgnore]
         public bool AffectedInCode { get; set; }
@@ -99,22 +79,14 @@ namespace SynapseGaming.LightingSystem.Lights
 
         public void SubmitStaticAmbientLight(Vector3 diffuseColor, float intensity)
         {
-            lights.Add(new AmbientLight { DiffuseColor = diffuseColor, Intensity = intensity });
+            lights.Add(new PointLight());
         }
 
         public void SubmitStaticPointLight(Vector3 diffuseColor, Vector3 position, float intensity,
             float radius, bool fillLight, float falloffStrength, ShadowType shadowType,
             float shadowQuality, float shadowPrimaryBias, float shadowSecondaryBias, string name)
         {
-            lights.Add(new PointLight
-            {
-                Name = name ?? "",
-                DiffuseColor = diffuseColor,
-                Position = position,
-                Intensity = intensity,
-                Radius = radius,
-                ShadowType = shadowType
-            });
+            lights.Add(new PointLight());
         }
     }
 }

@@ -15,8 +15,6 @@ namespace SynapseGaming.LightingSystem.Rendering
     /// </summary>
     public enum ObjectVisibility
     {
-        None,
-        Rendered,
         RenderedAndCastShadows
     }
 
@@ -59,18 +57,10 @@ namespace SynapseGaming.LightingSystem.Rendering
     /// </summary>
     public class SceneState
     {
-        private Matrix view;
-        private Matrix projection;
-        private SceneEnvironment environment;
-
         public void BeginFrameRendering(Matrix view, Matrix projection, GameTime gameTime,
             SceneEnvironment environment, FrameBuffers frameBuffers, bool renderingToScreen)
         {
-            this.view = view;
-            this.projection = projection;
-            this.environment = environment;
         }
-
         public void EndFrameRendering()
         {
         }
@@ -81,9 +71,6 @@ namespace SynapseGaming.LightingSystem.Rendering
     /// </summary>
     public class SceneEnvironment
     {
-        public float VisibleDistance { get; set; } = 1200.0f;
-        public bool FogEnabled { get; set; }
-        public Vector3 FogColor { get; set; }
     }
 
     /// <summary>
@@ -91,14 +78,9 @@ namespace SynapseGaming.LightingSystem.Rendering
     /// </summary>
     public class FrameBuffers
     {
-        private readonly DetailPreference precisionDetail;
-        private readonly DetailPreference effectDetail;
-
         public FrameBuffers(GraphicsDeviceManager graphics, DetailPreference precisionDetail,
             DetailPreference effectDetail)
         {
-            this.precisionDetail = precisionDetail;
-            this.effectDetail = effectDetail;
         }
     }
 
