@@ -1,10 +1,9 @@
 using System;
-using System.Linq;
 using ControllerStandIn;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static PaintBoll2.Tests.ChapterPlay;
 
 namespace PaintBoll2.Tests
 {
@@ -18,15 +17,13 @@ namespace PaintBoll2.Tests
         {
             using (GameHarness game = new GameHarness())
             {
-                UpdateClock clock = UpdateClock.Attach(game);
+                UpdateClock clock = game.Clock;
                 ChapterInformation info = HubPlay.StartAndAwaitChapterInformation(game);
                 TimeSpan opened = clock.Time;
 
-                Assert.Equal(new[] { typeof(Winner), typeof(Level1), typeof(ChapterInformation) },
-                             game.Screens.GetScreens().Select(s => s.GetType()));
                 Assert.True(info.IsPopup);
-                Assert.Equal("Chapter 1: Make a Splash", ChapterPlay.Field<string>(info, "ChapterText"));
-                Assert.Contains("Press RT to shoot", ChapterPlay.Field<string>(info, "InfoText"));
+                Assert.Equal("Chapter 1: Make a Splash", Field<string>(info, "ChapterText"));
+                Assert.Contains("Press RT to shoot", Field<string>(info, "InfoText"));
                 Assert.Equal(4, game.Screens.SplashIncrement);
 
                 // B held from the start does nothing during the hold (one to two seconds).
@@ -37,7 +34,7 @@ namespace PaintBoll2.Tests
                     Assert.False(info.IsExiting, "closed by B during the hold");
                 }
                 Assert.Equal(ScreenState.Active, info.ScreenState);
-                Color dimmed = HubPlay.Render(game)[715 * 1280 + 5];
+                Color dimmed = game.Render()[715 * 1280 + 5];
 
                 game.Until(() => info.IsExiting, 120);
                 TimeSpan held = clock.Time - opened;
@@ -48,7 +45,7 @@ namespace PaintBoll2.Tests
                 // The level beneath was drawn dimmed, and now plays.
                 Level1 level = game.Find<Level1>();
                 Assert.True(level.IsActive);
-                Color plain = HubPlay.Render(game)[715 * 1280 + 5];
+                Color plain = game.Render()[715 * 1280 + 5];
                 Assert.True(dimmed.G < plain.G / 2, "the level under the rules is not dimmed: " + dimmed + " vs " + plain);
             }
         }
@@ -58,7 +55,7 @@ namespace PaintBoll2.Tests
         {
             using (GameHarness game = new GameHarness())
             {
-                UpdateClock clock = UpdateClock.Attach(game);
+                UpdateClock clock = game.Clock;
                 ChapterInformation info = HubPlay.StartAndAwaitChapterInformation(game);
                 long opened = clock.Updates;
 

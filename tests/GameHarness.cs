@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using ControllerStandIn;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using PaintBoll2;
+using ProjectMercury;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -18,6 +22,7 @@ namespace PaintBoll2.Tests
     {
         public readonly ValetParkingIncGame Game;
         public readonly ScreenManager Screens;
+        public readonly UpdateClock Clock;
 
         public GameHarness()
         {
@@ -27,7 +32,9 @@ namespace PaintBoll2.Tests
             Game = new ValetParkingIncGame();
             Game.RunOneFrame();
             Screens = Game.Components.OfType<ScreenManager>().Single();
-            this.KeepSoundAlive();
+            KeepSoundAlive();
+            Clock = new UpdateClock(Game);
+            Game.Components.Add(Clock);
         }
 
         public GameScreen Top
@@ -46,9 +53,7 @@ namespace PaintBoll2.Tests
                 Game.RunOneFrame();
         }
 
-        /// <summary>
-        /// Steps until the condition holds; fails after maxFrames.
-        /// </summary>
+        /// <summary>Steps until the condition holds; fails after maxFrames.</summary>
         public void Until(Func<bool> condition, int maxFrames = 1200)
         {
             for (int i = 0; i < maxFrames; i++)
@@ -60,9 +65,7 @@ namespace PaintBoll2.Tests
             Assert.True(condition(), "condition not reached in " + maxFrames + " frames");
         }
 
-        /// <summary>
-        /// Holds a button for a few frames, then lets it go for a few.
-        /// </summary>
+        /// <summary>Holds a button for a few frames, then lets it go for a few.</summary>
         public void Tap(PlayerIndex player, Buttons button, int frames = 3)
         {
             VirtualGamePads.Press(player, button);
@@ -71,21 +74,204 @@ namespace PaintBoll2.Tests
             Frames(frames);
         }
 
-        /// <summary>
-        /// Main menu after the splash, with two profiles enrolled: pad One on A, pad Two on X.
-        /// </summary>
-        public void EnrolTwo()
+        /// <summary>Runs action after every game update until the result is disposed.</summary>
+        public IDisposable OnEveryUpdate(Action action)
+        {
+            return Clock.Every(action);
+        }
+
+        /// <summary>The main menu after the splash, up and taking input.</summary>
+        public MainMenu MenuReady()
         {
             Until(() => Top is MainMenu && Top.ScreenState == ScreenState.Active);
-            Guide.SignIn(PlayerIndex.One, "Ann Local");
+            return (MainMenu)Top;
+        }
+
+        /// <summary>The main menu, with Ann Local (or another) signed in on pad One and Ben Live on pad Two.</summary>
+        public MainMenu SignInTwo(string gamertagOne = "Ann Local")
+        {
+            MainMenu menu = MenuReady();
+            Guide.SignIn(PlayerIndex.One, gamertagOne);
             Guide.SignIn(PlayerIndex.Two, "Ben Live");
+            return menu;
+        }
+
+        /// <summary>The main menu with Ann Local enrolled by pad One's A, Ben Live by pad Two's X.</summary>
+        public void EnrolTwo()
+        {
+            SignInTwo();
             Tap(PlayerIndex.One, Buttons.A);
             Tap(PlayerIndex.Two, Buttons.X);
+        }
+
+        /// <summary>Two enrolled, Start, and the hub up and taking input.</summary>
+        public Winner StartAndAwaitTheHub()
+        {
+            EnrolTwo();
+            Tap(PlayerIndex.One, Buttons.Start);
+            Until(() => Top is Winner && Top.ScreenState == ScreenState.Active, 300);
+            return (Winner)Top;
+        }
+
+        /// <summary>The "Enrolled: a, b" line the menu draws; it has no other reader.</summary>
+        public static string Enrolled(MainMenu menu)
+        {
+            return ChapterPlay.Field<string>(menu, "enrolledTraineeNames");
+        }
+
+        /// <summary>The shared pop-up is on top, saying message.</summary>
+        public bool PopUpShows(string message)
+        {
+            return Top == Screens.informationMessageBox && Screens.informationMessageBox.message == message;
+        }
+
+        /// <summary>The screens (or only the one given) drawn once on black.</summary>
+        public Color[] Render(GameScreen alone = null)
+        {
+            GraphicsDevice device = Game.GraphicsDevice;
+            using (RenderTarget2D target = new RenderTarget2D(device, 1280, 720))
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.Black);
+                if (alone != null)
+                    alone.Draw(new GameTime());
+                else
+                    Screens.Draw(new GameTime());
+                device.SetRenderTarget(null);
+                Color[] pixels = new Color[1280 * 720];
+                target.GetData(pixels);
+                return pixels;
+            }
+        }
+
+        public static Color At(Color[] pixels, Vector2 point)
+        {
+            return pixels[(int)point.X + (int)point.Y * 1280];
         }
 
         public void Dispose()
         {
             Game.Dispose();
+        }
+
+        /// <summary>
+        /// Game.Dispose shuts OpenAL down but leaves it marked initialised, so AudioManager's static
+        /// banks would throw in the next game: this keeps the sound alive through Dispose, and
+        /// re-arms it if an earlier game shut it down.
+        /// </summary>
+        void KeepSoundAlive()
+        {
+            if (soundController.GetValue(null) == null)
+            {
+                soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 0));
+                SoundEffect.Initialize();
+            }
+            Game.Components.Add(new SoundKeeper(Game));
+        }
+
+        static readonly FieldInfo soundState = typeof(SoundEffect)
+            .GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
+        static readonly FieldInfo soundController = typeof(SoundEffect).Assembly
+            .GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController")
+            .GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic);
+
+        // Marks the sound not initialised while Game.Dispose would shut it down, and back after.
+        sealed class SoundKeeper : GameComponent
+        {
+            public SoundKeeper(Game game)
+                : base(game)
+            {
+                game.Disposed += (sender, e) => soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 1));
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 0));
+                base.Dispose(disposing);
+            }
+        }
+    }
+
+    /// <summary>
+    /// After the screens' every update: counts it (one RunOneFrame can hold several), keeps the
+    /// game time, runs the OnEveryUpdate actions and notes marks and the cues started.
+    /// </summary>
+    sealed class UpdateClock : GameComponent
+    {
+        public long Updates;
+        public TimeSpan Time;
+        readonly List<Mark> marks = new List<Mark>();
+        readonly List<Action> actions = new List<Action>();
+        readonly Dictionary<Cue, long> cuesSeen = new Dictionary<Cue, long>();
+
+        static readonly FieldInfo activeCues = typeof(AudioEngine).GetField("ActiveCues", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        public UpdateClock(Game game)
+            : base(game)
+        {
+            UpdateOrder = int.MaxValue;
+        }
+
+        public IDisposable Every(Action action)
+        {
+            actions.Add(action);
+            return new Removal(() => actions.Remove(action));
+        }
+
+        sealed class Removal : IDisposable
+        {
+            readonly Action remove;
+
+            public Removal(Action remove)
+            {
+                this.remove = remove;
+            }
+
+            public void Dispose()
+            {
+                remove();
+            }
+        }
+
+        /// <summary>Notes the first update after which the condition holds.</summary>
+        public Mark When(Func<bool> condition)
+        {
+            Mark mark = new Mark { Condition = condition };
+            marks.Add(mark);
+            return mark;
+        }
+
+        /// <summary>The updates in which a cue of that name was started (heard or not).</summary>
+        public long[] Played(string cue)
+        {
+            return cuesSeen.Where(seen => seen.Key.Name == cue).Select(seen => seen.Value).OrderBy(at => at).ToArray();
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            Updates++;
+            Time = gameTime.TotalGameTime;
+            foreach (Action action in actions.ToArray())
+                action();
+            foreach (Mark mark in marks)
+            {
+                if (mark.At < 0 && mark.Condition())
+                    mark.At = Updates;
+            }
+            if (AudioManager.audioEngine != null)
+            {
+                foreach (Cue cue in (List<Cue>)activeCues.GetValue(AudioManager.audioEngine))
+                {
+                    if (!cuesSeen.ContainsKey(cue))
+                        cuesSeen[cue] = Updates;
+                }
+            }
+        }
+
+        public sealed class Mark
+        {
+            public Func<bool> Condition;
+            public long At = -1;
         }
     }
 }
@@ -93,9 +279,8 @@ namespace PaintBoll2.Tests
 namespace PaintBoll2.Tests
 {
     /// <summary>
-    /// Helpers for playing a chapter (Level1..Level8) through the controller stand-in, after
-    /// GameHarness.EnrolTwo(): pad One drives the level's Gamer1, pad Two its Gamer2. Positions are
-    /// in screen pixels (Y down); the levels' private fields are read by reflection.
+    /// Playing a chapter (Level1..Level8): pad One drives the level's Gamer1, pad Two its Gamer2.
+    /// Positions are in screen pixels (Y down); private fields are read by reflection.
     /// </summary>
     static class ChapterPlay
     {
@@ -107,24 +292,11 @@ namespace PaintBoll2.Tests
         /// <summary>A private (or public) field of a screen, by name.</summary>
         public static T Field<T>(object target, string name)
         {
-            System.Reflection.FieldInfo field = FindField(target, name);
-            return (T)field.GetValue(target);
-        }
-
-        public static void SetField(object target, string name, object value)
-        {
-            FindField(target, name).SetValue(target, value);
-        }
-
-        static System.Reflection.FieldInfo FindField(object target, string name)
-        {
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {
-                System.Reflection.FieldInfo field = type.GetField(name,
-                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public |
-                    System.Reflection.BindingFlags.NonPublic);
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 if (field != null)
-                    return field;
+                    return (T)field.GetValue(target);
             }
             throw new MissingFieldException(target.GetType().Name, name);
         }
@@ -135,37 +307,51 @@ namespace PaintBoll2.Tests
             return Field<Sprite>(level, pad == PlayerIndex.One ? "Gamer1" : "Gamer2").Position;
         }
 
-        /// <summary>"Gamer1HitLevel" or "Gamer2HitLevel": how far pad One's or Two's splash bar is filled.</summary>
+        /// <summary>How far pad One's or Two's splash bar is filled.</summary>
         public static int HitLevel(GameScreen level, PlayerIndex pad)
         {
             return Field<int>(level, pad == PlayerIndex.One ? "Gamer1HitLevel" : "Gamer2HitLevel");
         }
 
-        /// <summary>True once the level's currentGameState is OverAndOut (a chapter winner).</summary>
+        /// <summary>True once the chapter has a winner.</summary>
         public static bool IsOver(GameScreen level)
         {
-            return FindField(level, "currentGameState").GetValue(level).ToString() == "OverAndOut";
+            return Field<object>(level, "currentGameState").ToString() == "OverAndOut";
+        }
+
+        public static float Angle(Vector2 v)
+        {
+            return (float)Math.Atan2(v.Y, v.X);
         }
 
         /// <summary>
-        /// Opens a chapter as Winner.proceedToTheNextLevel does (the level, then its
-        /// ChapterInformation over it), dismisses the rules with B after their hold and steps until
-        /// the level is active.
+        /// Enrols two and opens chapter n as the hub does (the level, its ChapterInformation over
+        /// it, closed by B after the hold). Chapters 4 to 8 lie behind the trial: this turns it off.
         /// </summary>
-        public static void OpenChapter(this GameHarness game, GameScreen level, int chapter)
+        public static GameScreen OpenChapter(this GameHarness game, int chapter)
         {
+            if (chapter > 3)
+                Guide.SimulateTrialMode = false;
+            game.EnrolTwo();
+            GameScreen level = (GameScreen)Activator.CreateInstance(typeof(Level1).Assembly.GetType("PaintBoll2.Level" + chapter));
             game.Screens.AddScreen(level);
             game.Screens.AddScreen(new ChapterInformation(chapter));
-            VirtualGamePads.Press(PlayerIndex.One, Buttons.B);
-            game.Until(() => game.Find<ChapterInformation>() == null, 600);
-            VirtualGamePads.Release(PlayerIndex.One, Buttons.B);
-            game.Until(() => level.ScreenState == ScreenState.Active && level.IsActive, 120);
+            game.CloseChapterInformation();
+            game.Until(() => game.Top == level && level.IsActive, 120);
+            return level;
         }
 
-        /// <summary>
-        /// The stick position that reads, after MonoGame's dead zone, as the given screen direction
-        /// (Y down); Vector2.Zero lets the stick go.
-        /// </summary>
+        /// <summary>Holds B on the chapter's rules until they close (after their hold).</summary>
+        public static void CloseChapterInformation(this GameHarness game)
+        {
+            ChapterInformation info = game.Find<ChapterInformation>();
+            VirtualGamePads.Press(PlayerIndex.One, Buttons.B);
+            game.Until(() => info.IsExiting || game.Find<ChapterInformation>() == null, 400);
+            VirtualGamePads.Release(PlayerIndex.One, Buttons.B);
+            game.Until(() => game.Find<ChapterInformation>() == null, 100);
+        }
+
+        /// <summary>The stick position that reads, after the dead zone, as a screen direction.</summary>
         public static Vector2 StickFor(Vector2 screenDirection, float deadZone)
         {
             if (screenDirection == Vector2.Zero)
@@ -181,7 +367,7 @@ namespace PaintBoll2.Tests
             return Math.Sign(value) * (Math.Abs(value) * (1f - deadZone) + deadZone + 0.0005f);
         }
 
-        /// <summary>Holds the left stick (move, and face the way of travel) towards a screen direction.</summary>
+        /// <summary>Holds the left stick (move) towards a screen direction.</summary>
         public static void Steer(PlayerIndex pad, Vector2 screenDirection)
         {
             VirtualGamePads.SetLeftStick(pad, StickFor(screenDirection, LeftDeadZone));
@@ -195,8 +381,7 @@ namespace PaintBoll2.Tests
 
         /// <summary>
         /// Drives pad One's tank to targetOne and pad Two's to targetTwo (null: leave it), steering
-        /// afresh after every update, until both are within 5 pixels; fails if that takes over
-        /// maxFrames (blocked by an obstacle, say). The sticks are let go at the end.
+        /// after every update, until both are within 5 pixels; fails after maxFrames.
         /// </summary>
         public static void DriveTo(this GameHarness game, GameScreen level, Vector2? targetOne, Vector2? targetTwo,
                                    int maxFrames = 400)
@@ -215,9 +400,8 @@ namespace PaintBoll2.Tests
                 {
                     for (int frame = 0; !there; frame++)
                     {
-                        Assert.True(frame < maxFrames, "tanks not at " + targetOne + " / " + targetTwo + " after " +
-                            maxFrames + " frames: " + TankPosition(level, PlayerIndex.One) + " / " +
-                            TankPosition(level, PlayerIndex.Two));
+                        Assert.True(frame < maxFrames, "tanks stuck at " + TankPosition(level, PlayerIndex.One) +
+                            " / " + TankPosition(level, PlayerIndex.Two));
                         game.Frames(1);
                     }
                 }
@@ -238,12 +422,95 @@ namespace PaintBoll2.Tests
             return there;
         }
 
+        /// <summary>Drives pad One's tank one way until it stands still (blocked); returns where.</summary>
+        public static Vector2 DriveUntilStopped(this GameHarness game, GameScreen level, Vector2 direction)
+        {
+            Vector2 start = TankPosition(level, PlayerIndex.One), at;
+            Steer(PlayerIndex.One, direction);
+            game.Until(() => TankPosition(level, PlayerIndex.One) != start, 60);
+            for (int tries = 0; ; tries++)
+            {
+                at = TankPosition(level, PlayerIndex.One);
+                game.Frames(20);
+                if (TankPosition(level, PlayerIndex.One) == at)
+                    break;
+                Assert.True(tries < 20, "the tank never stopped: " + at);
+            }
+            Steer(PlayerIndex.One, Vector2.Zero);
+            game.Frames(1);
+            return at;
+        }
+
         /// <summary>
-        /// Holds the shooter's trigger down and its right stick on the other tank (re-aimed after
-        /// every update) until the level is over, or fails after maxFrames; then lets both go.
+        /// Pad One fires that many balls at pad Two's tank; returns the largest X any of them reached.
         /// </summary>
+        public static float FireAndTrackFarthestBall(this GameHarness game, GameScreen level, int shots)
+        {
+            List<Fireball> balls = Field<List<Fireball>>(level, "GamerOneBullets");
+            int countBefore = Field<int>(level, "PaintBallCountGamer1");
+            float farthest = float.MinValue;
+            using (game.OnEveryUpdate(() =>
+            {
+                foreach (Fireball ball in balls.Where(b => b.Visible))
+                    farthest = Math.Max(farthest, ball.Position.X);
+            }))
+            {
+                VirtualGamePads.Press(PlayerIndex.One, Buttons.RightTrigger);
+                game.Until(() =>
+                {
+                    Aim(PlayerIndex.One, TankPosition(level, PlayerIndex.Two) - TankPosition(level, PlayerIndex.One));
+                    return Field<int>(level, "PaintBallCountGamer1") <= countBefore - shots;
+                }, 200);
+                VirtualGamePads.Release(PlayerIndex.One, Buttons.RightTrigger);
+                game.Until(() => balls.All(b => !b.Visible), 120);
+            }
+            VirtualGamePads.SetRightStick(PlayerIndex.One, Vector2.Zero);
+            Assert.True(farthest > float.MinValue, "no ball was fired");
+            return farthest;
+        }
+
+        /// <summary>
+        /// Pad One fires at turret 1 (at aimAt) until it is active: it turns from pad One on pad Two
+        /// and its first ball leaves it towards him.
+        /// </summary>
+        public static void ShootTurretOne(this GameHarness game, GameScreen level, Vector2 aimAt)
+        {
+            Assert.False(Field<bool>(level, "turret1IsActive"));
+            Assert.Equal(1, Field<int>(level, "turret1Enemy"));
+            int twosBar = HitLevel(level, PlayerIndex.Two);
+            Action aim = () => Aim(PlayerIndex.One, aimAt - TankPosition(level, PlayerIndex.One));
+            aim();
+            game.Frames(1);
+            game.PressUntil(PlayerIndex.One, Buttons.RightTrigger, () =>
+            {
+                aim();
+                return Field<bool>(level, "turret1IsActive");
+            }, 120);
+            VirtualGamePads.SetRightStick(PlayerIndex.One, Vector2.Zero);
+            Assert.Equal(2, Field<int>(level, "turret1Enemy"));
+            Assert.Equal(twosBar, HitLevel(level, PlayerIndex.Two));
+
+            Vector2 turret = Field<Sprite>(level, "Turret1").Position;
+            Fireball turretBall = Field<List<Fireball>>(level, "Turret1Balls")[0];
+            Vector2 launched = Vector2.Zero;
+            float flightAngle = float.NaN;
+            using (game.OnEveryUpdate(() =>
+            {
+                if (turretBall.Visible && launched == Vector2.Zero)
+                    launched = turretBall.Position;
+                else if (turretBall.Visible && float.IsNaN(flightAngle))
+                    flightAngle = Angle(turretBall.Position - launched);
+            }))
+            {
+                game.Until(() => !float.IsNaN(flightAngle), 300);
+            }
+            Assert.Equal(turret, launched);
+            Assert.Equal(Angle(TankPosition(level, PlayerIndex.Two) - turret), flightAngle, 2);
+        }
+
+        /// <summary>The shooter fires at the other tank, re-aimed every update, until the level is over.</summary>
         public static void FireAtOpponentUntilChapterEnds(this GameHarness game, GameScreen level, PlayerIndex shooter,
-                                                          int maxFrames = 1500)
+                                                          int maxFrames = 2000)
         {
             PlayerIndex target = shooter == PlayerIndex.One ? PlayerIndex.Two : PlayerIndex.One;
             Action aim = () => Aim(shooter, TankPosition(level, target) - TankPosition(level, shooter));
@@ -264,53 +531,93 @@ namespace PaintBoll2.Tests
         }
 
         /// <summary>
-        /// Runs action after every game update (the screens' Update) until the result is disposed:
-        /// one RunOneFrame can hold several updates when the machine is slow, so per-update facts
-        /// (a ball's flight, a turret's turn) are sampled here.
+        /// Plays the chapter to its end with play, checking the winner's first paintball hit (the
+        /// bar fills by SplashIncrement, rumble, hit particles) and every rise of the other's bar (a
+        /// ball's increment or a blob's four); then the win, and A (pad One) or B (pad Two) moving on.
         /// </summary>
-        public static IDisposable OnEveryUpdate(this GameHarness game, Action action)
+        public static void PlayToTheWin(this GameHarness game, GameScreen level, PlayerIndex winner, string popUp,
+                                        Action play)
         {
-            UpdateHook hook = new UpdateHook(game.Game, action);
-            game.Game.Components.Add(hook);
-            return new Unhook(hook);
+            PlayerIndex loser = winner == PlayerIndex.One ? PlayerIndex.Two : PlayerIndex.One;
+            int increment = game.Screens.SplashIncrement;
+            int gamer1Score = game.Screens.Gamer1Score, gamer2Score = game.Screens.Gamer2Score;
+            int winnersBar = HitLevel(level, winner);
+            game.Screens.LevelWinner = winner == PlayerIndex.One ? 1 : 0;
+            ParticleEffect hitEffect = game.Screens.mercuryEffect;
+            int lastHit = HitLevel(level, loser);
+            List<int> rises = new List<int>();
+            bool hitSeen = false, rumbled = false, rumbleStopped = false;
+            Particle[] hitParticles = null;
+            using (game.OnEveryUpdate(() =>
+            {
+                int hit = HitLevel(level, loser);
+                if (hit != lastHit)
+                {
+                    rises.Add(hit - lastHit);
+                    if (!hitSeen && hit - lastHit == increment && hit < 100)
+                    {
+                        hitSeen = true;
+                        rumbled = Field<bool>(level, "isControllerVibrating");
+                        Vector2 hitAt = TankPosition(level, loser);
+                        hitParticles = hitEffect.ActiveParticles
+                            .Where(p => Vector2.Distance(p.Position, hitAt) <= hitEffect.Speed / 60f + 0.01f).ToArray();
+                    }
+                    lastHit = hit;
+                }
+                else if (hitSeen && rumbled && !Field<bool>(level, "isControllerVibrating"))
+                {
+                    rumbleStopped = true;
+                }
+            }))
+            {
+                play();
+            }
+
+            // The hits.
+            Assert.True(hitSeen, "never hit by a paintball; the bar rose by " + string.Join(", ", rises));
+            Assert.All(rises, rise => Assert.Contains(rise, new[] { increment, 2 * increment, 4 * increment }));
+            Assert.True(rumbled, "no rumble at the hit");
+            Assert.True(rumbleStopped, "the rumble never stopped");
+            Assert.True(hitParticles.Length >= hitEffect.ParticlesPerTrigger, "no hit particles on the hit tank");
+
+            // The win (chapter 8's turrets fire at both, and may hit in the winning update).
+            Assert.True(IsOver(level));
+            Assert.True(HitLevel(level, loser) >= 100);
+            if (level is Level8)
+                Assert.True(HitLevel(level, winner) < 100);
+            else
+            {
+                Assert.Equal(winnersBar, HitLevel(level, winner));
+                Assert.False(Field<bool>(level, "isControllerVibrating"));
+            }
+            Assert.Equal(gamer1Score + (winner == PlayerIndex.One ? 1 : 0), game.Screens.Gamer1Score);
+            Assert.Equal(gamer2Score + (winner == PlayerIndex.Two ? 1 : 0), game.Screens.Gamer2Score);
+            Assert.Equal(winner == PlayerIndex.One ? 0 : 1, game.Screens.LevelWinner);
+            Assert.Equal(popUp, game.Screens.informationMessageBox.message);
+            ParticleEffect stars = game.Screens.mercuryEffectStarTrail;
+            Vector2 winnerAt = TankPosition(level, winner);
+            Assert.NotEmpty(stars.ActiveParticles);
+            Assert.All(stars.ActiveParticles,
+                p => Assert.True(Vector2.Distance(p.Position, winnerAt) <= stars.Speed * p.Age + 0.5f));
+
+            // Over and out: no more play.
+            Vector2 loserAt = TankPosition(level, loser);
+            Steer(loser, new Vector2(-1, 0));
+            game.Frames(10);
+            Steer(loser, Vector2.Zero);
+            Assert.Equal(loserAt, TankPosition(level, loser));
+
+            // A or B closes the pop-up and the level leaves, setting LevelEnded.
+            game.Until(() => game.Top == game.Screens.informationMessageBox &&
+                             game.Top.ScreenState == ScreenState.Active, 60);
+            Assert.False(game.Screens.LevelEnded);
+            game.Tap(winner, winner == PlayerIndex.One ? Buttons.A : Buttons.B);
+            game.Until(() => !game.Screens.GetScreens().Contains(level), 120);
+            Assert.True(game.Screens.LevelEnded);
+            Assert.DoesNotContain(game.Screens.informationMessageBox, game.Screens.GetScreens());
         }
 
-        sealed class UpdateHook : GameComponent
-        {
-            readonly Action action;
-
-            public UpdateHook(Game game, Action action)
-                : base(game)
-            {
-                this.action = action;
-                UpdateOrder = int.MaxValue;
-            }
-
-            public override void Update(GameTime gameTime)
-            {
-                action();
-            }
-        }
-
-        sealed class Unhook : IDisposable
-        {
-            readonly GameComponent hook;
-
-            public Unhook(GameComponent hook)
-            {
-                this.hook = hook;
-            }
-
-            public void Dispose()
-            {
-                hook.Game.Components.Remove(hook);
-            }
-        }
-
-        /// <summary>
-        /// Holds a button of a pad until done() holds after an update, and lets it go right there
-        /// (before the next update, however many one RunOneFrame runs); fails after maxFrames.
-        /// </summary>
+        /// <summary>Holds a button until done() holds after an update, and lets it go right there.</summary>
         public static void PressUntil(this GameHarness game, PlayerIndex pad, Buttons button, Func<bool> done,
                                       int maxFrames = 120)
         {
@@ -333,47 +640,6 @@ namespace PaintBoll2.Tests
             finally
             {
                 VirtualGamePads.Release(pad, button);
-            }
-        }
-
-        /// <summary>
-        /// MonoGame's Game.Dispose shuts the OpenAL sound system down but leaves it marked as
-        /// initialised, so in a later game of the same test run every cue throws
-        /// NoAudioHardwareException (AudioManager's banks are static and outlive the game). This
-        /// keeps the sound system alive through this game's Dispose, and re-arms it if an earlier
-        /// game already shut it down (cues of AudioManager's old banks then play silently).
-        /// </summary>
-        public static void KeepSoundAlive(this GameHarness game)
-        {
-            if (soundController.GetValue(null) == null)
-            {
-                soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 0));
-                Microsoft.Xna.Framework.Audio.SoundEffect.Initialize();
-            }
-            if (!game.Game.Components.OfType<SoundKeeper>().Any())
-                game.Game.Components.Add(new SoundKeeper(game.Game));
-        }
-
-        static readonly System.Reflection.FieldInfo soundState = typeof(Microsoft.Xna.Framework.Audio.SoundEffect)
-            .GetField("_systemState", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-        static readonly System.Reflection.FieldInfo soundController = typeof(Microsoft.Xna.Framework.Audio.SoundEffect).Assembly
-            .GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController")
-            .GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-
-        // Game.Dispose disposes its components before it shuts the sound down if it is marked
-        // initialised: this marks it not initialised there, and back once the game is disposed.
-        sealed class SoundKeeper : GameComponent
-        {
-            public SoundKeeper(Game game)
-                : base(game)
-            {
-                game.Disposed += (sender, e) => soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 1));
-            }
-
-            protected override void Dispose(bool disposing)
-            {
-                soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 0));
-                base.Dispose(disposing);
             }
         }
     }

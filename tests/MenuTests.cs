@@ -1,64 +1,45 @@
-using System.Reflection;
 using ControllerStandIn;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static PaintBoll2.Tests.ChapterPlay;
+using static PaintBoll2.Tests.GameHarness;
 
 namespace PaintBoll2.Tests
 {
-    /// <summary>
-    /// The main menu played through the controllers: enrolling and leaving, starting a game,
-    /// buying the full game and the other titles screen.
-    /// </summary>
+    /// <summary>Jobs 2 to 5 on the main menu: enrol and leave, start, buy, other titles.</summary>
     public class MenuTests
     {
         const string NeedTwo = "Enroll two players to start the game.";
         const string NeedPurchase = "Account with purchase privileges required!";
 
-        static MainMenu MenuReady(GameHarness game)
-        {
-            game.Until(() => game.Top is MainMenu && game.Top.ScreenState == ScreenState.Active);
-            return (MainMenu)game.Top;
-        }
-
-        /// <summary>
-        /// The "Enrolled: a, b" line the menu draws; it has no other reader.
-        /// </summary>
-        static string Enrolled(MainMenu menu)
-        {
-            return (string)typeof(MainMenu)
-                .GetField("enrolledTraineeNames", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(menu);
-        }
-
-        static bool PopUpShows(GameHarness game, string message)
-        {
-            return game.Top == game.Screens.informationMessageBox
-                && game.Screens.informationMessageBox.message == message;
-        }
-
         // job 2: enrol and leave
 
+        /// <summary>A and X enrol the pads' profiles (gamertags cut to 20); B leaves the pad's own slot.</summary>
         [Fact]
         public void AAndXEnrolTheTwoProfilesAndBLeavesOwnSlot()
         {
             using (GameHarness game = new GameHarness())
             {
-                MainMenu menu = MenuReady(game);
-                Guide.SignIn(PlayerIndex.One, "Ann Local");
-                Guide.SignIn(PlayerIndex.Two, "Ben Live");
+                MainMenu menu = game.SignInTwo("Dominic The Unstoppable Paintballer");
 
                 game.Tap(PlayerIndex.One, Buttons.A);
                 game.Tap(PlayerIndex.Two, Buttons.X);
-                Assert.Equal("Enrolled: Ann Local, Ben Live", Enrolled(menu));
+                Assert.Equal("Enrolled: Dominic The Unstoppa, Ben Live", Enrolled(menu));
                 Assert.Equal(0, game.Screens.ActiveControllers[0]);
                 Assert.Equal(1, game.Screens.ActiveControllers[1]);
 
+                // The leaving name goes after a comma, before one, or alone.
                 game.Tap(PlayerIndex.Two, Buttons.B);
-                Assert.Equal("Enrolled: Ann Local", Enrolled(menu));
+                Assert.Equal("Enrolled: Dominic The Unstoppa", Enrolled(menu));
                 Assert.Equal(-1, game.Screens.ActiveControllers[1]);
                 Assert.Equal(0, game.Screens.ActiveControllers[0]);
+                game.Tap(PlayerIndex.Two, Buttons.X);
+                game.Tap(PlayerIndex.One, Buttons.B);
+                Assert.Equal("Enrolled: Ben Live", Enrolled(menu));
+                game.Tap(PlayerIndex.Two, Buttons.B);
+                Assert.Equal("Enrolled: ", Enrolled(menu));
             }
         }
 
@@ -67,7 +48,7 @@ namespace PaintBoll2.Tests
         {
             using (GameHarness game = new GameHarness())
             {
-                MainMenu menu = MenuReady(game);
+                MainMenu menu = game.MenuReady();
 
                 // Nobody on either pad: each press shows the guide, which signs the next free
                 // profile in on that pad, and the menu fills the slot with it.
@@ -84,33 +65,11 @@ namespace PaintBoll2.Tests
         }
 
         [Fact]
-        public void LongGamertagIsCutToTwentyAndLeavingRemovesIt()
-        {
-            using (GameHarness game = new GameHarness())
-            {
-                MainMenu menu = MenuReady(game);
-                Guide.SignIn(PlayerIndex.One, "Dominic The Unstoppable Paintballer");
-                Guide.SignIn(PlayerIndex.Two, "Ann Local");
-
-                game.Tap(PlayerIndex.One, Buttons.X);
-                game.Tap(PlayerIndex.Two, Buttons.A);
-                Assert.Equal("Enrolled: Dominic The Unstoppa, Ann Local", Enrolled(menu));
-
-                game.Tap(PlayerIndex.One, Buttons.B);
-                Assert.Equal("Enrolled: Ann Local", Enrolled(menu));
-                game.Tap(PlayerIndex.Two, Buttons.B);
-                Assert.Equal("Enrolled: ", Enrolled(menu));
-            }
-        }
-
-        [Fact]
         public void OneControllerCannotTakeBothSlotsNorLeaveAnotherOne()
         {
             using (GameHarness game = new GameHarness())
             {
-                MainMenu menu = MenuReady(game);
-                Guide.SignIn(PlayerIndex.One, "Ann Local");
-                Guide.SignIn(PlayerIndex.Two, "Ben Live");
+                MainMenu menu = game.SignInTwo();
 
                 game.Tap(PlayerIndex.One, Buttons.A);
                 game.Tap(PlayerIndex.One, Buttons.X);
@@ -148,8 +107,7 @@ namespace PaintBoll2.Tests
                 LoadingScreen loading = game.Find<LoadingScreen>();
                 Assert.NotNull(loading);
                 // A slow load: the screen draws "Loading...".
-                Assert.True((bool)typeof(LoadingScreen)
-                    .GetField("loadingIsSlow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(loading));
+                Assert.True(Field<bool>(loading, "loadingIsSlow"));
 
                 game.Until(() => game.Top is Winner, 300);
                 Assert.Null(game.Find<MainMenu>());
@@ -157,50 +115,68 @@ namespace PaintBoll2.Tests
             }
         }
 
+        /// <summary>
+        /// With one enrolled, Start shows the pop-up, under which the menu takes no input; A or B
+        /// closes it, and that B leaves nobody's slot.
+        /// </summary>
         [Fact]
         public void StartWithOneEnrolledShowsThePopUpThatAOrBCloses()
         {
             using (GameHarness game = new GameHarness())
             {
-                MainMenu menu = MenuReady(game);
-                Guide.SignIn(PlayerIndex.One, "Ann Local");
+                MainMenu menu = game.SignInTwo();
                 game.Tap(PlayerIndex.One, Buttons.A);
 
                 game.Tap(PlayerIndex.One, Buttons.Start);
-                Assert.True(PopUpShows(game, NeedTwo));
-                game.Tap(PlayerIndex.One, Buttons.A);
+                Assert.True(game.PopUpShows(NeedTwo));
+                game.Tap(PlayerIndex.Two, Buttons.X);
+                Assert.Equal(ScreenState.Active, menu.ScreenState);
+                Assert.False(menu.IsActive);
+                game.Tap(PlayerIndex.Two, Buttons.A);
                 Assert.Same(menu, game.Top);
+                Assert.True(menu.IsActive);
 
                 // The shared pop-up comes back for a second Start, and B closes it too.
-                game.Tap(PlayerIndex.Two, Buttons.Start);
-                Assert.True(PopUpShows(game, NeedTwo));
-                game.Tap(PlayerIndex.Two, Buttons.B);
+                game.Tap(PlayerIndex.One, Buttons.Start);
+                Assert.True(game.PopUpShows(NeedTwo));
+                game.Tap(PlayerIndex.One, Buttons.B);
                 Assert.Same(menu, game.Top);
                 Assert.Null(game.Find<LoadingScreen>());
                 Assert.Equal("Enrolled: Ann Local", Enrolled(menu));
+
+                game.Tap(PlayerIndex.Two, Buttons.X);
+                Assert.Equal("Enrolled: Ann Local, Ben Live", Enrolled(menu));
             }
         }
 
         // job 4: buy the full game
 
+        /// <summary>
+        /// Y with a local profile, or a Live one without the privilege, shows the pop-up; the B
+        /// that closes it leaves nobody's slot, the next B does.
+        /// </summary>
         [Fact]
         public void YWithoutPurchasePrivilegeShowsThePopUp()
         {
             using (GameHarness game = new GameHarness())
             {
-                MenuReady(game);
-                Guide.SignIn(PlayerIndex.One, "Ann Local");
-                Guide.SignIn(PlayerIndex.Two, "Ben Live");
+                game.EnrolTwo();
+                MainMenu menu = (MainMenu)game.Top;
 
                 game.Tap(PlayerIndex.One, Buttons.Y);
-                Assert.True(PopUpShows(game, NeedPurchase));
-                game.Tap(PlayerIndex.One, Buttons.A);
-                Assert.IsType<MainMenu>(game.Top);
+                Assert.True(game.PopUpShows(NeedPurchase));
+                game.Tap(PlayerIndex.One, Buttons.B);
+                Assert.Same(menu, game.Top);
+                Assert.Equal("Enrolled: Ann Local, Ben Live", Enrolled(menu));
 
-                // A Live profile without the privilege is refused the same way.
                 game.Tap(PlayerIndex.Two, Buttons.Y);
-                Assert.True(PopUpShows(game, NeedPurchase));
+                Assert.True(game.PopUpShows(NeedPurchase));
+                game.Tap(PlayerIndex.Two, Buttons.A);
+                Assert.Same(menu, game.Top);
                 Assert.True(Guide.IsTrialMode);
+
+                game.Tap(PlayerIndex.One, Buttons.B);
+                Assert.Equal("Enrolled: Ben Live", Enrolled(menu));
             }
         }
 
@@ -209,7 +185,7 @@ namespace PaintBoll2.Tests
         {
             using (GameHarness game = new GameHarness())
             {
-                MainMenu menu = MenuReady(game);
+                MainMenu menu = game.MenuReady();
                 Guide.SignIn(PlayerIndex.One, "Cat Buyer");
 
                 game.Tap(PlayerIndex.One, Buttons.Y);
@@ -223,113 +199,56 @@ namespace PaintBoll2.Tests
         {
             using (GameHarness game = new GameHarness())
             {
-                MainMenu menu = MenuReady(game);
+                MainMenu menu = game.MenuReady();
 
-                // Nobody signed in: the guide signs the first Live profile in, no pop-up. The
-                // stand-in's guide signs in at once, so Y is let go on that update (held on, it
-                // would ask for that profile's privilege next).
-                game.Game.Components.Add(new EveryUpdate(game.Game, () =>
-                {
-                    if (Gamer.SignedInGamers[PlayerIndex.One] != null)
-                        VirtualGamePads.Release(PlayerIndex.One, Buttons.Y);
-                }));
-                game.Tap(PlayerIndex.One, Buttons.Y);
+                // Nobody signed in: the guide signs the first Live profile in, no pop-up (Y is let
+                // go at once, or it would ask for that profile's privilege next).
+                game.PressUntil(PlayerIndex.One, Buttons.Y, () => Gamer.SignedInGamers[PlayerIndex.One] != null, 30);
+                game.Frames(3);
                 Assert.Equal("Ben Live", Gamer.SignedInGamers[PlayerIndex.One].Gamertag);
                 Assert.Same(menu, game.Top);
 
                 // Someone is signed in, but not on the pad that asks: the pop-up.
                 game.Tap(PlayerIndex.Two, Buttons.Y);
-                Assert.True(PopUpShows(game, NeedPurchase));
+                Assert.True(game.PopUpShows(NeedPurchase));
                 Assert.Null(Gamer.SignedInGamers[PlayerIndex.Two]);
-            }
-        }
-
-        [Fact]
-        public void BThatClosesAScreenOverTheMenuLeavesNobodysSlot()
-        {
-            using (GameHarness game = new GameHarness())
-            {
-                game.EnrolTwo();
-                MainMenu menu = (MainMenu)game.Top;
-
-                game.Tap(PlayerIndex.One, Buttons.Y);
-                Assert.True(PopUpShows(game, NeedPurchase));
-                game.Tap(PlayerIndex.One, Buttons.B);
-                Assert.Same(menu, game.Top);
-                Assert.Equal("Enrolled: Ann Local, Ben Live", Enrolled(menu));
-
-                game.Tap(PlayerIndex.Two, Buttons.B);
-                game.Tap(PlayerIndex.One, Buttons.Start);
-                Assert.True(PopUpShows(game, NeedTwo));
-                game.Tap(PlayerIndex.One, Buttons.B);
-                Assert.Equal("Enrolled: Ann Local", Enrolled(menu));
-
-                game.Tap(PlayerIndex.One, Buttons.Back);
-                game.Tap(PlayerIndex.One, Buttons.B);
-                game.Until(() => game.Top == menu && menu.ScreenState == ScreenState.Active, 200);
-                Assert.Equal("Enrolled: Ann Local", Enrolled(menu));
-
-                // The next B, with nothing over the menu, leaves the slot.
-                game.Tap(PlayerIndex.One, Buttons.B);
-                Assert.Equal("Enrolled: ", Enrolled(menu));
             }
         }
 
         // job 5: other titles
 
+        /// <summary>
+        /// Back shows OtherTitles, a full screen that hides the menu; A or B closes it (transitioning
+        /// off, then the menu comes back on), or it closes itself after 500 updates.
+        /// </summary>
         [Fact]
-        public void BackShowsOtherTitlesThatAClosesEarly()
+        public void BackShowsOtherTitlesThatAOrBClosesOrItselfAfter500Updates()
         {
             using (GameHarness game = new GameHarness())
             {
-                MainMenu menu = MenuReady(game);
-
-                game.Tap(PlayerIndex.One, Buttons.Back);
-                Assert.IsType<OtherTitles>(game.Top);
-                game.Tap(PlayerIndex.One, Buttons.A);
-                game.Until(() => game.Find<OtherTitles>() == null, 60);
-                Assert.Same(menu, game.Top);
-            }
-        }
-
-        [Fact]
-        public void OtherTitlesClosesOnBAndByItselfAfter500Updates()
-        {
-            using (GameHarness game = new GameHarness())
-            {
-                MenuReady(game);
+                MainMenu menu = game.MenuReady();
 
                 game.Tap(PlayerIndex.Two, Buttons.Back);
-                game.Tap(PlayerIndex.Two, Buttons.B);
+                OtherTitles titles = Assert.IsType<OtherTitles>(game.Top);
+                game.Until(() => menu.ScreenState == ScreenState.Hidden, 150);
+                Assert.Equal(ScreenState.Active, titles.ScreenState);
+                VirtualGamePads.Press(PlayerIndex.Two, Buttons.B);
+                game.Frames(1);
+                VirtualGamePads.Release(PlayerIndex.Two, Buttons.B);
+                Assert.True(titles.IsExiting);
+                Assert.Same(titles, game.Top);
                 game.Until(() => game.Find<OtherTitles>() == null, 60);
+                game.Until(() => menu.ScreenState == ScreenState.Active, 150);
+                Assert.True(menu.IsActive);
 
-                // One RunOneFrame may hold several updates on a slow machine: count updates.
-                int updates = 0;
-                game.Game.Components.Add(new EveryUpdate(game.Game, () => updates++));
                 VirtualGamePads.Press(PlayerIndex.Two, Buttons.Back);
                 game.Frames(1);
-                int shown = updates;
+                long shown = game.Clock.Updates;
                 Assert.IsType<OtherTitles>(game.Top);
                 VirtualGamePads.Release(PlayerIndex.Two, Buttons.Back);
                 game.Until(() => game.Find<OtherTitles>() == null, 900);
-                Assert.InRange(updates - shown, 495, 520);
+                Assert.InRange(game.Clock.Updates - shown, 495, 520);
                 Assert.IsType<MainMenu>(game.Top);
-            }
-        }
-
-        sealed class EveryUpdate : GameComponent
-        {
-            readonly System.Action action;
-
-            public EveryUpdate(Game game, System.Action action)
-                : base(game)
-            {
-                this.action = action;
-            }
-
-            public override void Update(GameTime gameTime)
-            {
-                action();
             }
         }
     }

@@ -12,9 +12,7 @@ namespace PaintBoll2.Tests
     /// </summary>
     public class SoundTests
     {
-        /// <summary>
-        /// Every cue name the sources hand to PlaySound, PlayCue or GetCue.
-        /// </summary>
+        /// <summary>Every cue name the sources hand to PlaySound, PlayCue or GetCue.</summary>
         static string[] CuesTheCodeNames()
         {
             DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
@@ -31,7 +29,7 @@ namespace PaintBoll2.Tests
         {
             using (GameHarness game = new GameHarness())
             {
-                game.Until(() => game.Top is MainMenu && game.Top.ScreenState == ScreenState.Active);
+                game.MenuReady();
 
                 string[] cues = CuesTheCodeNames();
                 Assert.Superset(new[] { "AbuseBleep", "Applause", "BlobBurst", "CorrectAnswer", "Error", "FasterDoesIt",
@@ -43,9 +41,8 @@ namespace PaintBoll2.Tests
                 foreach (string name in cues.Where(name => name != "FasterDoesIt"))
                     AudioManager.PlaySound(name);
 
-                // And each plays, from the same files opened afresh: the game's static banks
-                // outlive the game that opened them, and are heard no more once an earlier game of
-                // the test run has shut the sound system down.
+                // And each plays, from the same files opened afresh (the game's static banks are
+                // heard no more once an earlier game of the run has shut the sound down).
                 using (AudioEngine engine = new AudioEngine(@"Content\Audio\PaintBall.xgs"))
                 using (WaveBank waves = new WaveBank(engine, @"Content\Audio\Wave Bank.xwb"))
                 using (SoundBank sounds = new SoundBank(engine, @"Content\Audio\Sound Bank.xsb"))
