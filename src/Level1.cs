@@ -484,7 +484,8 @@ namespace PaintBoll2
                 Gamer1Thumbnail.Scale = 0.5f;
                 // The profile picture becomes the sprite texture; with no signed-in gamer the
                 // thumbnail stays null and Draw skips it.
-                Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, MyProfile.GetGamerPicture());
+                using (System.IO.Stream picture = MyProfile.GetGamerPicture())
+                    Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 // The thumbnail is a square as tall as the counter background, which is then
                 // shifted right by that height to sit beside it.
                 gamer1ThumbnailRectangle = new Rectangle(vp.TitleSafeArea.Left, vp.TitleSafeArea.Top,
@@ -509,7 +510,8 @@ namespace PaintBoll2
                 GamerProfile MyProfile = Gamer.SignedInGamers[subordinatePlayer].GetProfile();
                 Gamer2Thumbnail = new Sprite();
                 Gamer2Thumbnail.Scale = 0.5f;
-                Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, MyProfile.GetGamerPicture());
+                using (System.IO.Stream picture = MyProfile.GetGamerPicture())
+                    Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 gamer2ThumbnailRectangle = new Rectangle(vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height,
                     vp.TitleSafeArea.Top, CountersBackgroundGamer2.mSpriteTexture.Height, CountersBackgroundGamer2.mSpriteTexture.Height);
             }
@@ -581,6 +583,11 @@ namespace PaintBoll2
             // Unloading this screen's own ContentManager frees only this level's assets, including
             // the loaded textures.
             content.Unload();
+            // The profile pictures were made from streams, outside the content manager.
+            if (Gamer1Thumbnail != null)
+                Gamer1Thumbnail.mSpriteTexture.Dispose();
+            if (Gamer2Thumbnail != null)
+                Gamer2Thumbnail.mSpriteTexture.Dispose();
         } 
         #endregion
 
@@ -734,6 +741,8 @@ namespace PaintBoll2
                 }
                 #endregion
                 #region JOYSTICK TWO CONTROL
+                // Gamer two's right-stick test starts from no offset, not from gamer one's move.
+                positionVector = new Vector2(0.0f, 0.0f);
                 if (player2GamePadState.ThumbSticks.Left.Y != 0.0f ||
                     player2GamePadState.ThumbSticks.Left.X != 0.0f)
                 {
@@ -748,9 +757,7 @@ namespace PaintBoll2
                     Gamer2Angle = (float)Math.Atan2(-player2GamePadState.ThumbSticks.Left.Y, 
                         player2GamePadState.ThumbSticks.Left.X);
 
-                    // positionVector is shared with gamer one; it is overwritten here, so gamer
-                    // two's right-stick test only uses gamer one's value when gamer two's left
-                    // stick is idle.
+                    // positionVector is shared with gamer one and was zeroed above.
                     positionVector = ScreenManager.GamerMoveSpeed * ScreenManager.GamerMoveDirection;
 
                     if (goNoGoDecisionGamer2((Gamer2.Position - positionVector)))
@@ -884,19 +891,18 @@ namespace PaintBoll2
                 }
             }
 
-            // Holding the trigger fires one ball every 15 frames while count and timer allow; with
-            // count at zero, pressing starts the reload.
+            // Holding the trigger fires one ball every 15 frames while count, timer and a free ball
+            // allow; with count at zero, pressing starts the reload.
             if (player1GamePadState.IsButtonDown(Buttons.RightTrigger) == true) //Shoot
             {
                 if (PaintBallCountGamer1 > 0)  //Still bullets left in the gun.
                 {
                     // Equals(0) means a shot only when the timer has fully run down; the timer
                     // never goes below zero since it is decremented only while positive.
-                    if (reloadTime.Equals(0))
+                    if (reloadTime.Equals(0) && GamerOneBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer1--;
-                        // If all balls in the list are still visible, ShootBullet finds no free
-                        // ball, yet the count and timer are still spent.
+                        // A ball is spent only while one in the list is free to fly.
                         ShootBullet(Gamer1, ref GamerOneBullets, Gamer1Angle); //Call routine.
                         reloadTime = 15;  //rapid fire speed.
                     }
@@ -976,7 +982,7 @@ namespace PaintBoll2
             {
                 if (PaintBallCountGamer2 > 0)
                 {
-                    if (gun2reloadTime.Equals(0))
+                    if (gun2reloadTime.Equals(0) && GamerTwoBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer2--;
                         ShootBullet(Gamer2, ref GamerTwoBullets, Gamer2Angle);

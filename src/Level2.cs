@@ -339,8 +339,8 @@ namespace PaintBoll2
                 GamerProfile gamerOne = Gamer.SignedInGamers[controllingPlayer].GetProfile();
                 Gamer1Thumbnail = new Sprite();
                 Gamer1Thumbnail.Scale = .5f;
-                Gamer1Thumbnail.mSpriteTexture =
-                  Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, gamerOne.GetGamerPicture());
+                using (System.IO.Stream picture = gamerOne.GetGamerPicture())
+                    Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 // The thumbnail is a square whose side equals the counter background's height, at
                 // the top-left of the safe area. The counter background is placed just to its
                 // right.
@@ -364,8 +364,8 @@ namespace PaintBoll2
                 GamerProfile gamerTwo = Gamer.SignedInGamers[subordinatePlayer].GetProfile();
                 Gamer2Thumbnail = new Sprite();
                 Gamer2Thumbnail.Scale = .5f;
-                Gamer2Thumbnail.mSpriteTexture =
-                  Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, gamerTwo.GetGamerPicture());
+                using (System.IO.Stream picture = gamerTwo.GetGamerPicture())
+                    Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 // Mirrored on the right: the square sits at the right edge, and the counter
                 // background sits to its left.
                 gamer2ThumbnailRectangle = new Rectangle(vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height, 
@@ -437,6 +437,11 @@ namespace PaintBoll2
         {
             // This releases everything loaded through this screen's own content manager.
             content.Unload();
+            // The profile pictures were made from streams, outside the content manager.
+            if (Gamer1Thumbnail != null)
+                Gamer1Thumbnail.mSpriteTexture.Dispose();
+            if (Gamer2Thumbnail != null)
+                Gamer2Thumbnail.mSpriteTexture.Dispose();
         }
 
 
@@ -578,7 +583,9 @@ namespace PaintBoll2
                 }
 
 
-                // Determine direction gamers are facing (Left Stick)
+                // Determine direction gamers are facing (Left Stick); Gamer2's turn check starts
+                // from no offset, not from Gamer1's step.
+                positionVector = new Vector2(0, 0);
                 if (player2GamePadState.ThumbSticks.Left.Y != 0 ||
                     player2GamePadState.ThumbSticks.Left.X != 0)
                 {
@@ -762,7 +769,7 @@ namespace PaintBoll2
             {
                 if (PaintBallCountGamer1 > 0)
                 {
-                    if (reloadTime.Equals(0))
+                    if (reloadTime.Equals(0) && GamerOneBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer1--;
                         ShootBullet(Gamer1, ref GamerOneBullets, Gamer1Angle);
@@ -859,7 +866,7 @@ namespace PaintBoll2
             {
                 if (PaintBallCountGamer2 > 0)
                 {
-                    if (gun2reloadTime.Equals(0))
+                    if (gun2reloadTime.Equals(0) && GamerTwoBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer2--;
                         ShootBullet(Gamer2, ref GamerTwoBullets, Gamer2Angle);

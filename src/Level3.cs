@@ -288,7 +288,8 @@ namespace PaintBoll2
                 GamerProfile gamer1Profile = Gamer.SignedInGamers[controllingPlayer].GetProfile();
                 Gamer1Thumbnail = new Sprite();
                 Gamer1Thumbnail.Scale = 0.5f;
-                Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, gamer1Profile.GetGamerPicture());
+                using (System.IO.Stream picture = gamer1Profile.GetGamerPicture())
+                    Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 // The picture is drawn as a square with the counters panel's height as its side.
                 // The panel below is shifted right by that same amount to sit beside it.
                 gamer1ThumbnailRectangle = new Rectangle(vp.TitleSafeArea.Left, vp.TitleSafeArea.Top, CountersBackgroundGamer1.mSpriteTexture.Height, CountersBackgroundGamer1.mSpriteTexture.Height);
@@ -305,7 +306,8 @@ namespace PaintBoll2
                 GamerProfile gamer2Profile = Gamer.SignedInGamers[subordinatePlayer].GetProfile();
                 Gamer2Thumbnail = new Sprite();
                 Gamer2Thumbnail.Scale = 0.5f;
-                Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, gamer2Profile.GetGamerPicture());
+                using (System.IO.Stream picture = gamer2Profile.GetGamerPicture())
+                    Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 gamer2ThumbnailRectangle = new Rectangle(vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height, vp.TitleSafeArea.Top, CountersBackgroundGamer2.mSpriteTexture.Height, CountersBackgroundGamer2.mSpriteTexture.Height);
             }
             // Mirrored for gamer two: the picture sits at the safe area's right edge and the panel
@@ -369,6 +371,11 @@ namespace PaintBoll2
         public override void UnloadContent()
         {
             content.Unload();
+            // The profile pictures were made from streams, outside the content manager.
+            if (Gamer1Thumbnail != null)
+                Gamer1Thumbnail.mSpriteTexture.Dispose();
+            if (Gamer2Thumbnail != null)
+                Gamer2Thumbnail.mSpriteTexture.Dispose();
         }
 
         #endregion
@@ -708,11 +715,11 @@ namespace PaintBoll2
             {
                 if (PaintBallCountGamer1 > 0)
                 {
-                    if (reloadTime == 0)
+                    if (reloadTime == 0 && GamerOneBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer1--;
                         // Only two bullets exist per gamer. ShootBullet launches the first
-                        // invisible one and does nothing if both are in flight.
+                        // invisible one; none is spent while both are in flight.
                         ShootBullet(Gamer1, ref GamerOneBullets, Gamer1Angle);
                         // At least 15 frames pass between shots while the trigger is held.
                         reloadTime = 15;
@@ -792,7 +799,7 @@ namespace PaintBoll2
             {
                 if (PaintBallCountGamer2 > 0)
                 {
-                    if (gun2reloadTime == 0)
+                    if (gun2reloadTime == 0 && GamerTwoBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer2--;
                         ShootBullet(Gamer2, ref GamerTwoBullets, Gamer2Angle);

@@ -291,7 +291,8 @@ namespace PaintBoll2
 
                 Gamer1Thumbnail = new Sprite();
                 Gamer1Thumbnail.Scale = (float)0.5;
-                Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, gamer1Profile.GetGamerPicture());
+                using (System.IO.Stream picture = gamer1Profile.GetGamerPicture())
+                    Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
 
                 // The thumbnail is a square the height of the counter background, in the top-left
                 // safe corner. The counter background is placed just to its right.
@@ -314,7 +315,8 @@ namespace PaintBoll2
 
                 Gamer2Thumbnail = new Sprite();
                 Gamer2Thumbnail.Scale = (float)0.5;
-                Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, gamer2Profile.GetGamerPicture());
+                using (System.IO.Stream picture = gamer2Profile.GetGamerPicture())
+                    Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 gamer2ThumbnailRectangle = new Rectangle(vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height, vp.TitleSafeArea.Top, CountersBackgroundGamer2.mSpriteTexture.Height, CountersBackgroundGamer2.mSpriteTexture.Height);
             }
 
@@ -382,6 +384,11 @@ namespace PaintBoll2
         public override void UnloadContent()
         {
             content.Unload();
+            // The profile pictures were made from streams, outside the content manager.
+            if (Gamer1Thumbnail != null)
+                Gamer1Thumbnail.mSpriteTexture.Dispose();
+            if (Gamer2Thumbnail != null)
+                Gamer2Thumbnail.mSpriteTexture.Dispose();
         }
         #endregion
 
@@ -512,6 +519,8 @@ namespace PaintBoll2
                     }               
                 }
 
+                // Gamer 2's aim check starts from no offset, not from Gamer 1's move.
+                positionVector = new Vector2(0, 0);
                 if ((player2GamePadState.ThumbSticks.Left.Y != 0) || (player2GamePadState.ThumbSticks.Left.X != 0))
                 {
                     //Set this guys forward vector equal to his orientation
@@ -768,7 +777,7 @@ namespace PaintBoll2
             {
                 if (PaintBallCountGamer1 > 0)
                 {
-                    if (reloadTime.Equals(0))
+                    if (reloadTime.Equals(0) && GamerOneBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer1--;
                         ShootBullet(Gamer1, ref GamerOneBullets, Gamer1Angle);
@@ -854,7 +863,7 @@ namespace PaintBoll2
             {
                 if (PaintBallCountGamer2 > 0)
                 {
-                    if (gun2reloadTime.Equals(0))
+                    if (gun2reloadTime.Equals(0) && GamerTwoBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer2--;
                         ShootBullet(Gamer2, ref GamerTwoBullets, Gamer2Angle);

@@ -378,7 +378,8 @@ namespace PaintBoll2
                 GamerProfile gamerProfileGamer1 = Gamer.SignedInGamers[controllingPlayer].GetProfile();
                 Gamer1Thumbnail = new Sprite();
                 Gamer1Thumbnail.Scale = 0.5f;
-                Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, gamerProfileGamer1.GetGamerPicture());
+                using (Stream picture = gamerProfileGamer1.GetGamerPicture())
+                    Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
 
                 // Needs a Rectangle for drawing on SpriteBatch
                 gamer1ThumbnailRectangle = new Rectangle(vp.TitleSafeArea.Left,
@@ -406,7 +407,8 @@ namespace PaintBoll2
                 GamerProfile gamerProfileGamer2 = Gamer.SignedInGamers[subordinatePlayer].GetProfile();
                 Gamer2Thumbnail = new Sprite();
                 Gamer2Thumbnail.Scale = 0.5f;
-                Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, gamerProfileGamer2.GetGamerPicture());
+                using (Stream picture = gamerProfileGamer2.GetGamerPicture())
+                    Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
 
                 // Needs a Rectangle for drawing on SpriteBatch
                 gamer2ThumbnailRectangle = new Rectangle((vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height),
@@ -434,6 +436,11 @@ namespace PaintBoll2
         {
             // Unload content
             content.Unload();
+            // The profile pictures were made from streams, outside the content manager.
+            if (Gamer1Thumbnail != null)
+                Gamer1Thumbnail.mSpriteTexture.Dispose();
+            if (Gamer2Thumbnail != null)
+                Gamer2Thumbnail.mSpriteTexture.Dispose();
        }
 
         #endregion
@@ -575,7 +582,8 @@ namespace PaintBoll2
                 }
 
                 // This is the same movement logic as for player 1, using player 2's pad and
-                // goNoGoDecisionGamer2.
+                // goNoGoDecisionGamer2; player 2's aim check starts from no offset.
+                positionVector = new Vector2(0, 0);
                 if (player2GamePadState.ThumbSticks.Left.Y != 0 || player2GamePadState.ThumbSticks.Left.X != 0)
                 {
                     float currentGamerDirection = (float)Math.Atan2(player2GamePadState.ThumbSticks.Left.Y, -player2GamePadState.ThumbSticks.Left.X);
@@ -845,12 +853,11 @@ namespace PaintBoll2
                 // shoot only if paintballs are left; n34
                 if (PaintBallCountGamer1 > 0)
                 {
-                    if (reloadTime == 0)
+                    if (reloadTime == 0 && GamerOneBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer1--;
-                        // PaintBallCountGamer1 is decremented even when all bullet slots are in
-                        // flight, because ShootBullet then fires nothing. With only two slots,
-                        // fast firing can use up ammunition without shooting.
+                        // PaintBallCountGamer1 is decremented only while a bullet slot is free,
+                        // so ShootBullet always fires one.
                         ShootBullet(Gamer1, ref GamerOneBullets, Gamer1Angle);
                         reloadTime = 15;
                     }
@@ -925,7 +932,7 @@ namespace PaintBoll2
                 // Same magazine and reload rule as player 1, using gun2reloadTime.
                 if (PaintBallCountGamer2 > 0)
                 {
-                    if (gun2reloadTime == 0)
+                    if (gun2reloadTime == 0 && GamerTwoBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer2--;
                         ShootBullet(Gamer2, ref GamerTwoBullets, Gamer2Angle);

@@ -302,7 +302,8 @@ namespace PaintBoll2
                 GamerProfile playerOneProfile = Gamer.SignedInGamers[controllingPlayer].GetProfile();
                 Gamer1Thumbnail = new Sprite();
                 Gamer1Thumbnail.Scale = 0.5f;
-                Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, playerOneProfile.GetGamerPicture());
+                using (System.IO.Stream picture = playerOneProfile.GetGamerPicture())
+                    Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 gamer1ThumbnailRectangle = new Rectangle(
                     vp.TitleSafeArea.Left,
                     vp.TitleSafeArea.Top,
@@ -326,7 +327,8 @@ namespace PaintBoll2
                 GamerProfile playerTwoProfile = Gamer.SignedInGamers[subordinatePlayer].GetProfile();
                 Gamer2Thumbnail = new Sprite();
                 Gamer2Thumbnail.Scale = 0.5f;
-                Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, playerTwoProfile.GetGamerPicture());
+                using (System.IO.Stream picture = playerTwoProfile.GetGamerPicture())
+                    Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 gamer2ThumbnailRectangle = new Rectangle(
                     vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height,
                     vp.TitleSafeArea.Top,
@@ -404,6 +406,11 @@ namespace PaintBoll2
         public override void UnloadContent()
         {
             content.Unload();
+            // The profile pictures were made from streams, outside the content manager.
+            if (Gamer1Thumbnail != null)
+                Gamer1Thumbnail.mSpriteTexture.Dispose();
+            if (Gamer2Thumbnail != null)
+                Gamer2Thumbnail.mSpriteTexture.Dispose();
         }
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
@@ -692,12 +699,12 @@ namespace PaintBoll2
             {
                 if (PaintBallCountGamer1 > 0)
                 {
-                    if (reloadTime.Equals(0))
+                    if (reloadTime.Equals(0) && GamerOneBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer1--;
                         // ShootBullet reuses the first invisible ball in the list. Each player has
-                        // two balls, so at most two shots are in flight and a shot with no free
-                        // ball is lost while still costing a paint ball.
+                        // two balls, so at most two shots are in flight; with no free ball the
+                        // trigger waits and costs no paint ball.
                         ShootBullet(Gamer1, ref GamerOneBullets, Gamer1Angle);
                         reloadTime = 15;
                     }
@@ -775,7 +782,7 @@ namespace PaintBoll2
             {
                 if (PaintBallCountGamer2 > 0)
                 {
-                    if (gun2reloadTime.Equals(0))
+                    if (gun2reloadTime.Equals(0) && GamerTwoBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer2--;
                         ShootBullet(Gamer2, ref GamerTwoBullets, Gamer2Angle);

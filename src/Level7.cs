@@ -222,7 +222,8 @@ namespace PaintBoll2
                 Gamer1Thumbnail.Scale = 0.5f;
                 // The thumbnail is only created for a signed-in gamer. Draw checks for null, so a
                 // player who is not signed in just has no picture.
-                Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, gamerProfile.GetGamerPicture());
+                using (System.IO.Stream picture = gamerProfile.GetGamerPicture())
+                    Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 // The thumbnail is a square whose side equals the counters background's height.
                 // The counters panel is then offset right by that height so it sits beside the
                 // picture.
@@ -244,7 +245,8 @@ namespace PaintBoll2
                 GamerProfile gamerProfile = Gamer.SignedInGamers[subordinatePlayer].GetProfile();
                 Gamer2Thumbnail = new Sprite();
                 Gamer2Thumbnail.Scale = 0.5f;
-                Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, gamerProfile.GetGamerPicture());
+                using (System.IO.Stream picture = gamerProfile.GetGamerPicture())
+                    Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 gamer2ThumbnailRectangle = new Rectangle(vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height, vp.TitleSafeArea.Top, CountersBackgroundGamer2.mSpriteTexture.Height, CountersBackgroundGamer2.mSpriteTexture.Height);
 
             }
@@ -293,6 +295,11 @@ namespace PaintBoll2
         public override void UnloadContent()
         {
             content.Unload();
+            // The profile pictures were made from streams, outside the content manager.
+            if (Gamer1Thumbnail != null)
+                Gamer1Thumbnail.mSpriteTexture.Dispose();
+            if (Gamer2Thumbnail != null)
+                Gamer2Thumbnail.mSpriteTexture.Dispose();
         }
         
         #endregion
@@ -560,11 +567,10 @@ namespace PaintBoll2
 
             // 15 updates must pass between shots. Pulling the trigger with an empty clip refills
             // it at once but blocks firing for 150 updates.
-            if (player1GamePadState.IsButtonDown(Buttons.RightTrigger) && (PaintBallCountGamer1 > 0) && reloadTime.Equals(0)) // Shoot only if RightTrigger is pulled, have a gun, and waited out the fixed time to reload
+            if (player1GamePadState.IsButtonDown(Buttons.RightTrigger) && (PaintBallCountGamer1 > 0) && reloadTime.Equals(0) && GamerOneBullets.Exists(ball => !ball.Visible)) // Shoot only if RightTrigger is pulled, have a gun, and waited out the fixed time to reload
             {
                 PaintBallCountGamer1--;
-                // A ball is used from the clip even when every ball in the pool is already in
-                // flight, in which case ShootBullet launches nothing.
+                // A ball is used from the clip only while one in the pool is free to fly.
                 ShootBullet(Gamer1, ref GamerOneBullets, Gamer1Angle);
                 reloadTime = 15;
 
@@ -610,7 +616,7 @@ namespace PaintBoll2
                 }
             }
 
-            if (player2GamePadState.IsButtonDown(Buttons.RightTrigger) && (PaintBallCountGamer2 > 0) && gun2reloadTime.Equals(0)) // Shoot only if RightTrigger is pulled, have a gun, and waited out the fixed time to reload
+            if (player2GamePadState.IsButtonDown(Buttons.RightTrigger) && (PaintBallCountGamer2 > 0) && gun2reloadTime.Equals(0) && GamerTwoBullets.Exists(ball => !ball.Visible)) // Shoot only if RightTrigger is pulled, have a gun, and waited out the fixed time to reload
             {
                 PaintBallCountGamer2--;
                 ShootBullet(Gamer2, ref GamerTwoBullets, Gamer2Angle);

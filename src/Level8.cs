@@ -254,9 +254,9 @@ namespace PaintBoll2
             Gamer1.LoadContent(content,"Gamer1WithinCrosshairSmall");
             Gamer1.Scale = 1;
             Gamer1.Position = new Vector2(vp.TitleSafeArea.Left + 20,vp.TitleSafeArea.Y + 150);
-            // Set in degrees here but treated as radians by Draw and ShootBullet. The first move
-            // or aim replaces it with an Atan2 value in radians.
-            Gamer1Angle = 90;
+            // In radians, as Draw and ShootBullet take it. The first move or aim replaces it with
+            // an Atan2 value.
+            Gamer1Angle = MathHelper.ToRadians(90);
             Gamer1Origin = new Vector2(Gamer1.mSpriteTexture.Width / 2, Gamer1.mSpriteTexture.Height / 2);
 
             Gamer1Crosshair = new Sprite();            
@@ -279,9 +279,8 @@ namespace PaintBoll2
             Gamer2.Position = new Vector2(vp.TitleSafeArea.Right - 150 - 50, vp.TitleSafeArea.Y);
             Gamer2Angle = MathHelper.ToRadians(180);
             Gamer2Origin = new Vector2(Gamer2.mSpriteTexture.Width / 2, Gamer2.mSpriteTexture.Height / 2);
-            // This overrides the radian value just above, so player two also starts with a raw
-            // number passed on as radians.
-            Gamer2Angle = -90;
+            // This overrides the value just above, in radians too.
+            Gamer2Angle = MathHelper.ToRadians(-90);
 
             MedallionToPick = new Sprite();
             MedallionToPick.Scale = 1;
@@ -354,8 +353,8 @@ namespace PaintBoll2
                 GamerProfile profile = Gamer.SignedInGamers[controllingPlayer].GetProfile();
                 Gamer1Thumbnail = new Sprite();
                 Gamer1Thumbnail.Scale = .5f;
-                Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(this.ScreenManager.graphics.GraphicsDevice,
-                    profile.GetGamerPicture());
+                using (System.IO.Stream picture = profile.GetGamerPicture())
+                    Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(this.ScreenManager.graphics.GraphicsDevice, picture);
                 // Thumbnail is a square as wide as the counter background is tall. The counter
                 // panel at line 268 is pushed right by the same amount so the two sit side by
                 // side.
@@ -370,8 +369,8 @@ namespace PaintBoll2
                 GamerProfile profile = Gamer.SignedInGamers[subordinatePlayer].GetProfile();
                 Gamer2Thumbnail = new Sprite();
                 Gamer2Thumbnail.Scale = .5f;
-                Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(this.ScreenManager.graphics.GraphicsDevice,
-                    profile.GetGamerPicture());
+                using (System.IO.Stream picture = profile.GetGamerPicture())
+                    Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(this.ScreenManager.graphics.GraphicsDevice, picture);
                 gamer2ThumbnailRectangle = new Rectangle(vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height, vp.TitleSafeArea.Top, CountersBackgroundGamer2.mSpriteTexture.Height, CountersBackgroundGamer2.mSpriteTexture.Height);
             }
             // Mirror of player one's layout: the panel ends where the right-hand thumbnail starts,
@@ -473,6 +472,11 @@ namespace PaintBoll2
         public override void UnloadContent()
         {
             content.Unload();
+            // The profile pictures were made from streams, outside the content manager.
+            if (Gamer1Thumbnail != null)
+                Gamer1Thumbnail.mSpriteTexture.Dispose();
+            if (Gamer2Thumbnail != null)
+                Gamer2Thumbnail.mSpriteTexture.Dispose();
         }
         #endregion
         #region Update
@@ -595,6 +599,8 @@ namespace PaintBoll2
                     }
                 }
 
+                // Player two's aim test starts from no offset, not from player one's Move.
+                Move = new Vector2(0f, 0f);
                 if (player2GamePadState.ThumbSticks.Left.Y != 0 ||
                     player2GamePadState.ThumbSticks.Left.X != 0)
                 {
@@ -608,8 +614,7 @@ namespace PaintBoll2
                     
                     Gamer2Angle = (float)Math.Atan2(-player2GamePadState.ThumbSticks.Left.Y,
                                                           player2GamePadState.ThumbSticks.Left.X);
-                    // Move is reused from player one's block. It only matters for player two's aim
-                    // test if player two's stick moved this frame.
+                    // Move was zeroed before player two's block; this is player two's own step.
                     Move = ScreenManager.GamerMoveSpeed * ScreenManager.GamerMoveDirection;
 
                     if (goNoGoDecisionGamer2(Gamer2.Position - Move))
@@ -743,7 +748,7 @@ namespace PaintBoll2
                     
                     // One shot every 15 updates while the trigger is held. About 4 shots a second
                     // at 60 updates a second.
-                    if (reloadTime.Equals(0))
+                    if (reloadTime.Equals(0) && GamerOneBullets.Exists(ball => !ball.Visible))
                     {   
                         PaintBallCountGamer1--;
                         ShootBullet(Gamer1, ref GamerOneBullets, Gamer1Angle);
@@ -833,7 +838,7 @@ namespace PaintBoll2
             {
                 if (PaintBallCountGamer2 > 0)
                 {
-                    if (gun2reloadTime.Equals(0))
+                    if (gun2reloadTime.Equals(0) && GamerTwoBullets.Exists(ball => !ball.Visible))
                     {
                         PaintBallCountGamer2--;
                         ShootBullet(Gamer2, ref GamerTwoBullets, Gamer2Angle);

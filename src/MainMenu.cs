@@ -111,6 +111,9 @@ namespace PaintBoll2
                         // Comma only when the other slot's name is present, e.g. "Enrolled: " then
                         // "Enrolled: Bob" then "Enrolled: Bob, Ann".
                         enrolledTraineeNames += trainee2Name == string.Empty ? trainee1Name : ", " + trainee1Name;
+                        // A sign-in still pending for this slot is dropped: the slot is taken.
+                        if (playerShowingIntentToEnrollIsTrainee1OrTrainee2 == 0)
+                            playerIsShowingIntentToEnroll = false;
                     }
                     else
                     {
@@ -144,6 +147,8 @@ namespace PaintBoll2
                         trainee2Name = playerAsSignedInGamer.Gamertag.Length > 20 ? playerAsSignedInGamer.Gamertag.Substring(0, 20) : playerAsSignedInGamer.Gamertag;
                         trainee2SignedIn = true;
                         enrolledTraineeNames += trainee1Name == string.Empty ? trainee2Name : ", " + trainee2Name;
+                        if (playerShowingIntentToEnrollIsTrainee1OrTrainee2 == 1)
+                            playerIsShowingIntentToEnroll = false;
                     }
                     else
                     {
@@ -359,7 +364,8 @@ namespace PaintBoll2
                     
 
                 // Polled every active frame until the sign-in guide leaves a profile on the pad
-                // that asked; if none appears the request stays pending.
+                // that asked; if none appears the request stays pending until another pad takes
+                // its slot.
                 if (playerIsShowingIntentToEnroll)
                 {
                     SignedInGamer playerIndexAsSignedInGamer = Gamer.SignedInGamers[indexShowingIntentToEnroll];

@@ -39,6 +39,18 @@ namespace PaintBoll2
         #region Public Interface
 
         public bool Active { get { return (Topmost == this); } }
+
+        // True while this screen is in the stack, on top or anywhere below.
+        private bool OnStack
+        {
+            get
+            {
+                for (Screen screen = Topmost; screen != null; screen = screen.Previous)
+                    if (screen == this)
+                        return true;
+                return false;
+            }
+        }
         #endregion
 
         protected Screen()
@@ -49,9 +61,9 @@ namespace PaintBoll2
 
         public void Dispose()
         {
-            // Pops this screen, and any above it, only when it is topmost or has a screen below
-            // it. OnDisposing always runs.
-            if (Topmost == this || Previous != null)
+            // Pops this screen, and any above it, when it is in the stack, the bottom one
+            // included. OnDisposing always runs.
+            if (OnStack)
             {
                 Deactivate();
             }
@@ -111,6 +123,11 @@ namespace PaintBoll2
 
         public void Activate()
         {
+            // A screen already in the stack leaves it first, with any above it, so that the
+            // links never form a cycle.
+            if (OnStack)
+                Deactivate();
+
             // Place ourselves on the top of the stack
             Previous = Screen.Topmost;
             Screen.Topmost = this;

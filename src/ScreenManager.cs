@@ -287,6 +287,10 @@ namespace PaintBoll2
                 mercuryEffectBeamMeUp.Update(numberOfElapsedSeconds);
             }
 
+            // This manager's own engine, whose bank plays the pop-up's "Error" cue, is updated
+            // every frame as XACT asks, so finished cues are let go.
+            audioEngine.Update();
+
             base.Update(gameTime);
 
             if (traceEnabled)

@@ -475,12 +475,16 @@ namespace PaintBoll2
             if (gamer_Controlling != null)
             {
                 AvatarDescription.BeginGetFromGamer(gamer_Controlling, LoadAvatar1Description, null);
+                // The picture is taken once; later frames only wait for the avatar.
+                if (Gamer1Thumbnail != null)
+                    return;
                 GamerProfile profile_player1 = gamer_Controlling.GetProfile();
                 Gamer1Thumbnail = new Sprite();
                 Gamer1Thumbnail.Scale = 0.5f;
                 // The gamer picture stream becomes the thumbnail texture that assignWinnerPictures
                 // later copies into the scoreboard slots.
-                Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, profile_player1.GetGamerPicture());
+                using (System.IO.Stream picture = profile_player1.GetGamerPicture())
+                    Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 gamer1ThumbnailRectangle = new Rectangle(100, 100, 100, 100);
             }
         }
@@ -528,10 +532,13 @@ namespace PaintBoll2
             if (gamer_Controlling != null)
             {
                 AvatarDescription.BeginGetFromGamer(gamer_Controlling, LoadAvatar2Description, null);
+                if (Gamer2Thumbnail != null)
+                    return;
                 GamerProfile profile_player2 = gamer_Controlling.GetProfile();
                 Gamer2Thumbnail = new Sprite();
                 Gamer2Thumbnail.Scale = 0.5f;
-                Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, profile_player2.GetGamerPicture());
+                using (System.IO.Stream picture = profile_player2.GetGamerPicture())
+                    Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
 
             }
         }
@@ -541,6 +548,10 @@ namespace PaintBoll2
         /// </summary>
         public override void UnloadContent()
         {
+            // The hub calls this itself at the end of a hold and stays to draw again after the
+            // chapter, so its content goes only when it leaves the screen manager.
+            if (IsExiting)
+                content.Unload();
         }
 
         /// <summary>

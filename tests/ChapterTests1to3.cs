@@ -114,6 +114,45 @@ namespace PaintBoll2.Tests
         }
 
         /// <summary>
+        /// Chapter 3's paintballs fly 60 updates and Ann has two: a held trigger spends a ball only
+        /// when one flies. Two of her balls landing on Ben in one update win the chapter once.
+        /// </summary>
+        [Fact]
+        public void Chapter3_AHeldTriggerSpendsOnlyTheBallsThatFly_AndTwoHitsInOneUpdateScoreOnce()
+        {
+            using (GameHarness game = new GameHarness())
+            {
+                GameScreen level = game.OpenChapter(3);
+                game.DriveTo(level, new Vector2(490, 100), new Vector2(790, 100));
+                List<Fireball> balls = Field<List<Fireball>>(level, "GamerOneBullets");
+
+                // Up into the open sky for 50 updates: shots at 0 and 15, then both are in flight.
+                Aim(Ann, new Vector2(0, -1));
+                game.Frames(2);
+                int count = Field<int>(level, "PaintBallCountGamer1");
+                long start = game.Clock.Updates;
+                game.PressUntil(Ann, Buttons.RightTrigger, () => game.Clock.Updates >= start + 50);
+                VirtualGamePads.SetRightStick(Ann, Vector2.Zero);
+                Assert.True(balls.All(b => b.Visible));
+                Assert.Equal(count - 2, Field<int>(level, "PaintBallCountGamer1"));
+
+                // Ben one increment from full; both balls on him in the same update.
+                game.Until(() => balls.All(b => !b.Visible), 120);
+                typeof(Level3).GetField("Gamer2HitLevel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .SetValue(level, 100 - game.Screens.SplashIncrement);
+                int gamer1Score = game.Screens.Gamer1Score, gamer2Score = game.Screens.Gamer2Score;
+                foreach (Fireball ball in balls)
+                    ball.Fire(TankPosition(level, Ben), Vector2.Zero, Vector2.Zero);
+                game.Until(() => IsOver(level), 2);
+                game.Frames(2);
+                Assert.True(balls.All(b => !b.Visible));
+                Assert.Equal(gamer1Score + 1, game.Screens.Gamer1Score);
+                Assert.Equal(gamer2Score, game.Screens.Gamer2Score);
+                Assert.Equal("Level winner: Ann Local", game.Screens.informationMessageBox.message);
+            }
+        }
+
+        /// <summary>
         /// The turret's angles, one an update, from "from" to "to": no step exceeds turnSpeed, each
         /// turns the short way round.
         /// </summary>

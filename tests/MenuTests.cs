@@ -64,6 +64,36 @@ namespace PaintBoll2.Tests
             }
         }
 
+        /// <summary>
+        /// Pad Two's A asks for slot 1, but the guide signs Ann in on pad One, which then takes the
+        /// slot: Ben signing in on pad Two later enrols nobody until pad Two asks again.
+        /// </summary>
+        [Fact]
+        public void ASignInStillPendingGivesUpItsSlotOnceAnotherPadTakesIt()
+        {
+            using (GameHarness game = new GameHarness())
+            {
+                MainMenu menu = game.MenuReady();
+
+                // (A is let go at once: held, it would ask the guide again.)
+                game.PressUntil(PlayerIndex.Two, Buttons.A, () => Gamer.SignedInGamers[PlayerIndex.One] != null, 30);
+                game.Frames(3);
+                Assert.Equal("Ann Local", Gamer.SignedInGamers[PlayerIndex.One].Gamertag);
+                Assert.Null(Gamer.SignedInGamers[PlayerIndex.Two]);
+                game.Tap(PlayerIndex.One, Buttons.A);
+                Assert.Equal("Enrolled: Ann Local", Enrolled(menu));
+
+                Guide.SignIn(PlayerIndex.Two, "Ben Live");
+                game.Frames(3);
+                Assert.Equal("Enrolled: Ann Local", Enrolled(menu));
+                Assert.Equal(0, game.Screens.ActiveControllers[0]);
+                Assert.Equal(-1, game.Screens.ActiveControllers[1]);
+
+                game.Tap(PlayerIndex.Two, Buttons.X);
+                Assert.Equal("Enrolled: Ann Local, Ben Live", Enrolled(menu));
+            }
+        }
+
         [Fact]
         public void OneControllerCannotTakeBothSlotsNorLeaveAnotherOne()
         {

@@ -1,3 +1,4 @@
+using System.Reflection;
 using ControllerStandIn;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -142,6 +143,55 @@ namespace PaintBoll2.Tests
                 game.Frames(5);
                 Assert.Same(menu, game.Top);
             }
+        }
+
+        // the Screen stack (Screen.cs.cs), which no job opens
+
+        sealed class CountedScreen : Screen
+        {
+            public int Updates;
+
+            protected override void OnUpdate()
+            {
+                Updates++;
+            }
+        }
+
+        /// <summary>
+        /// Activating a screen already in the stack brings it back on top, with any above it gone
+        /// and no loop in the links; disposing the bottom screen pops it and those above it.
+        /// </summary>
+        [Fact]
+        public void ScreenStackActivatesAStackedScreenOnTopAndDisposesTheBottomOne()
+        {
+            CountedScreen bottom = new CountedScreen(), middle = new CountedScreen(), top = new CountedScreen();
+            bottom.Activate();
+            middle.Activate();
+            top.Activate();
+
+            top.Activate();
+            Assert.Equal(3, StackDepth());
+            middle.Activate();
+            Assert.True(middle.Active);
+            Assert.Equal(2, StackDepth());
+            Screen.UpdateAll();
+            Assert.Equal(new[] { 1, 1, 0 }, new[] { bottom.Updates, middle.Updates, top.Updates });
+
+            bottom.Dispose();
+            Assert.Equal(0, StackDepth());
+            Screen.UpdateAll();
+            Assert.Equal(1, bottom.Updates);
+        }
+
+        /// <summary>How many screens the links lead through from the top; fails on a loop.</summary>
+        static int StackDepth()
+        {
+            FieldInfo topmost = typeof(Screen).GetField("Topmost", BindingFlags.Static | BindingFlags.NonPublic);
+            FieldInfo previous = typeof(Screen).GetField("Previous", BindingFlags.Instance | BindingFlags.NonPublic);
+            int depth = 0;
+            for (object screen = topmost.GetValue(null); screen != null; screen = previous.GetValue(screen))
+                Assert.True(++depth <= 10, "the stack's links loop");
+            return depth;
         }
     }
 }

@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using ControllerStandIn;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace PaintBoll2.Tests
@@ -65,6 +70,16 @@ namespace PaintBoll2.Tests
                 Assert.True(music.IsPlaying && !music.IsPaused);
                 game.Frames(2);
                 Assert.True(music.IsPlaying && !music.IsPaused);
+
+                // The pop-up's "Error" plays on the screen manager's own engine, whose update lets
+                // the cue go once it has played.
+                VirtualGamePads.Press(PlayerIndex.One, Buttons.Start);
+                game.Until(() => game.PopUpShows("Enroll two players to start the game."), 10);
+                VirtualGamePads.Release(PlayerIndex.One, Buttons.Start);
+                List<Cue> managersCues = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetValue(ChapterPlay.Field<AudioEngine>(game.Screens, "audioEngine"));
+                Assert.Contains(managersCues, cue => cue.Name == "Error");
+                game.Until(() => managersCues.Count == 0, 120);
             }
         }
     }
