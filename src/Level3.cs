@@ -980,9 +980,8 @@ namespace PaintBoll2
 
         /// <summary>
         /// Ends the level in favour of winningGamer (0 is the controlling player, anything else the
-        /// subordinate one). It can run more than once in a frame, because several hits are checked
-        /// after the first one that crosses 100 and each of them calls it again. Each call adds
-        /// another point to the score.
+        /// subordinate one). Several hits checked after the first one that crosses 100 call it again
+        /// in the same frame; only the first call scores, the later ones return.
         /// </summary>
         private void manageOverAndOutProcedure(Vector2 triggerPosition, int winningGamer)
         {
