@@ -145,7 +145,7 @@ namespace PaintBoll2.Tests
             }
         }
 
-        // the Screen stack (Screen.cs.cs), which no job opens
+        // the Screen stack (Screen.cs), which no job opens
 
         sealed class CountedScreen : Screen
         {
