@@ -1182,8 +1182,7 @@ namespace PaintBoll2
             Vector2 directionTowardGamer = new Vector2((float)(Math.Cos(GamerAngle)), (float)(Math.Sin(GamerAngle)));
 
             // Balls are reused: the first hidden ball is relaunched. LoadContent gives each gamer
-            // two balls. If both are in flight, nothing launches, but the caller has already taken
-            // one ammo and set the delay.
+            // two balls, and the caller fires only while one of them is hidden.
             foreach (Fireball ball in GamerBullets)
             {
                 if (!ball.Visible)

@@ -528,13 +528,13 @@ namespace PaintBoll2
 
                 if (player1GamePadState.ThumbSticks.Left.Y != 0 || player1GamePadState.ThumbSticks.Left.X != 0)
                 {
-                    // 3CB1 diese Besonderheit der Atan2()-Methode ausnutzen, um die Position des Controllers in eine Richtung umzurechnen
+                    // diese Besonderheit der Atan2()-Methode ausnutzen, um die Position des Controllers in eine Richtung umzurechnen
                     float currentGamerDirection = (float)Math.Atan2(player1GamePadState.ThumbSticks.Left.Y, -player1GamePadState.ThumbSticks.Left.X);
                     // The direction is stored on the shared ScreenManager and overwritten by
                     // player 2 a few lines below. It is only valid right after it is set.
                     ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos(currentGamerDirection), (float)Math.Sin(currentGamerDirection));
 
-                    // 3CB3 richte den Spieler in die Richtung aus, die der Gamer mit dem linken Sticks angibt, den Rest des Drehwinkels führt er mit dem rechten Stick aus
+                    // richte den Spieler in die Richtung aus, die der Gamer mit dem linken Sticks angibt, den Rest des Drehwinkels führt er mit dem rechten Stick aus
                     float gamerAngleTemp = Gamer1Angle;
                     // The facing angle uses Atan2(-Y, X) because screen Y grows downward. Stick up
                     // gives -pi/2, which makes the sprite point up.
@@ -589,7 +589,7 @@ namespace PaintBoll2
                     float currentGamerDirection = (float)Math.Atan2(player2GamePadState.ThumbSticks.Left.Y, -player2GamePadState.ThumbSticks.Left.X);
                     ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos(currentGamerDirection), (float)Math.Sin(currentGamerDirection));
 
-                    // 3CB3 richte den Spieler in die Richtung aus, die der Gamer mit dem linken Sticks angibt, den Rest des Drehwinkels führt er mit dem rechten Stick aus 
+                    // richte den Spieler in die Richtung aus, die der Gamer mit dem linken Sticks angibt, den Rest des Drehwinkels führt er mit dem rechten Stick aus 
                     float gamer2AngleTemp = Gamer2Angle;
                     Gamer2Angle = (float)Math.Atan2(-player2GamePadState.ThumbSticks.Left.Y, player2GamePadState.ThumbSticks.Left.X);
 
@@ -759,7 +759,7 @@ namespace PaintBoll2
                 // *       
                 // ***********************************************************
 
-                // HTF06 calculate the desired rotation of the turret
+                // calculate the desired rotation of the turret
                 turret1Angle = HelperClass.TurnToFace(Turret1.Position, (turret1Enemy == 1) ? Gamer1.Position : Gamer2.Position,
                                                         turret1Angle, TURRETTURNSPEED);
 
@@ -786,7 +786,6 @@ namespace PaintBoll2
             }
         }
 
-        // u25
         // Updates operations from Gamer One alone, in order to keep other methods less complex
         private void updateGamer1Firing(GameTime theGameTime)
         {
@@ -850,7 +849,7 @@ namespace PaintBoll2
             // Check for button input from gamer 1
             if (player1GamePadState.IsButtonDown(Buttons.RightTrigger))
             {
-                // shoot only if paintballs are left; n34
+                // shoot only if paintballs are left
                 if (PaintBallCountGamer1 > 0)
                 {
                     if (reloadTime == 0 && GamerOneBullets.Exists(ball => !ball.Visible))
@@ -873,7 +872,6 @@ namespace PaintBoll2
             }
         }
 
-        // u25
         // Updates operations from Gamer Two alone, in order to keep other methods less complex
         private void updateGamer2Firing(GameTime theGameTime)
         {
@@ -948,7 +946,6 @@ namespace PaintBoll2
             }
         }
 
-        // u25
         // Updates operations from Turret One alone, in order to keep other methods less complex
         private void updateTurret1Firing(GameTime theGameTime)
         {
@@ -1052,7 +1049,6 @@ namespace PaintBoll2
             }
         }
 
-        // u25
         // Activates the end-of-the-level popup window
         private void manageOverAndOutProcedure(Vector2 triggerPosition, int winningGamer)
         {
@@ -1123,7 +1119,7 @@ namespace PaintBoll2
                 if (!ball.Visible)
                 {
                     // Set the fireball's position and velocity
-                    // 1BB9 muss hier exakt die Position des Nozzles im Vektor angegeben werden ^
+                    // muss hier exakt die Position des Nozzles im Vektor angegeben werden ^
                     ball.Fire(HelperClass.RotatePosDiffAroundCenter(Gamer.Position, ScreenManager.diffBetweenNozzleAgent, GamerAngle), ScreenManager.GamerShootingSpeed, dir);
 
                     break;
@@ -1131,7 +1127,6 @@ namespace PaintBoll2
             }
         }
 
-        // 3CB6 SKIFF goNoGoDecisionGamer1()
         private bool goNoGoDecisionGamer1(Vector2 newPosition)
         {
             bool isPermittedMove = true;
@@ -1189,7 +1184,6 @@ namespace PaintBoll2
             return isPermittedMove;
         }
 
-        // 3CB6 SKIFF goNoGoDecisionGamer2()
         private bool goNoGoDecisionGamer2(Vector2 newPosition)
         {
             bool isPermittedMove = true;

@@ -356,7 +356,7 @@ namespace PaintBoll2
                 using (System.IO.Stream picture = profile.GetGamerPicture())
                     Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(this.ScreenManager.graphics.GraphicsDevice, picture);
                 // Thumbnail is a square as wide as the counter background is tall. The counter
-                // panel at line 268 is pushed right by the same amount so the two sit side by
+                // panel, set just below, is pushed right by the same amount so the two sit side by
                 // side.
                 gamer1ThumbnailRectangle = new Rectangle(vp.TitleSafeArea.Left, vp.TitleSafeArea.Top, CountersBackgroundGamer1.mSpriteTexture.Height, CountersBackgroundGamer1.mSpriteTexture.Height);
             }
