@@ -550,11 +550,11 @@ namespace PaintBoll2
             GamerTwoBullets.Add(fireball4);
 
             // loop through each and every user signed in and reset presence information
-            foreach (SignedInGamer index in Gamer.SignedInGamers)
+            foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
             {
                 // Every signed-in gamer gets the same presence, not only the two players.
-                index.Presence.PresenceMode = GamerPresenceMode.PlayingMinigame;
-                index.Presence.PresenceValue = 4;
+                signedInGamer.Presence.PresenceMode = GamerPresenceMode.PlayingMinigame;
+                signedInGamer.Presence.PresenceValue = 4;
             }
             //These will be used for the hit detection algorithm.
             GamerOneTransform = Matrix.CreateTranslation(new Vector3(-alterEgoOrigin, 0.0f)) *
@@ -836,14 +836,14 @@ namespace PaintBoll2
         /// <param name="theGameTime">Game time to give updates on framerate</param>
         private void updateGamer1Firing(GameTime theGameTime)   //respond to firing events.
         {
-            foreach (Fireball index in GamerOneBullets)
+            foreach (Fireball ball in GamerOneBullets)
             {
-                if (index.Visible)
+                if (ball.Visible)
                 {
-                    index.Update(theGameTime);
+                    ball.Update(theGameTime);
                     // A hit is a bounding-box test against GamerTwoRectangle only, unlike the
                     // per-pixel test used for tank movement.
-                    if (index.Size.Intersects(GamerTwoRectangle))
+                    if (ball.Size.Intersects(GamerTwoRectangle))
                     {
                         isControllerVibrating = true;
                         ///2nd parameter = mLargeMotorSpeed 
@@ -859,7 +859,7 @@ namespace PaintBoll2
                             // chapter is scored once.
                             manageOverAndOutProcedure(Gamer1.Position, 0);
                         }
-                        index.Visible = false;   //Paintball disappears on contact
+                        ball.Visible = false;   //Paintball disappears on contact
                         AudioManager.PlaySound("GamerHit");
                         ScreenManager.mercuryEffect.Trigger(Gamer2.Position);
                         ScreenManager.MercuryParticleFired = true;
@@ -869,23 +869,23 @@ namespace PaintBoll2
                     }
                     //Stop the pain ball from passing through the rocks
                     //Obstacle one on the LHS
-                    if (index.Size.Intersects(Obstacle1Rectangle))
+                    if (ball.Size.Intersects(Obstacle1Rectangle))
                     {
-                        index.Visible = false;
+                        ball.Visible = false;
                         continue;
                     }
 
                     //Obstacle two is the middle bottom obstacle.
-                    if (index.Size.Intersects(Obstacle2Rectangle))
+                    if (ball.Size.Intersects(Obstacle2Rectangle))
                     {
-                        index.Visible = false;
+                        ball.Visible = false;
                         continue;
                     }
 
                     //Obstacle three is the RHS obsctacle with the sharp cone.
-                    if (index.Size.Intersects(Obstacle3Rectangle))
+                    if (ball.Size.Intersects(Obstacle3Rectangle))
                     {
-                        index.Visible = false;
+                        ball.Visible = false;
                         continue;
                     }
                 }
@@ -929,14 +929,14 @@ namespace PaintBoll2
         private void updateGamer2Firing(GameTime theGameTime)
         {
 
-            foreach (Fireball index in GamerTwoBullets)
+            foreach (Fireball ball in GamerTwoBullets)
             {
-                if (index.Visible)
+                if (ball.Visible)
                 {
-                    index.Update(theGameTime);
+                    ball.Update(theGameTime);
                     //The ball reaches gamer 1, do the tank explodes vibration on the controller, remove paintball on touch.
                     //Carry out over and out procedure for the two gamers.
-                    if (index.Size.Intersects(GamerOneRectangle))
+                    if (ball.Size.Intersects(GamerOneRectangle))
                     {
                         isControllerVibrating = true;
                         ///2nd parameter = mLargeMotorSpeed 
@@ -947,7 +947,7 @@ namespace PaintBoll2
                         {
                             manageOverAndOutProcedure(Gamer2.Position, 1);
                         }
-                        index.Visible = false;
+                        ball.Visible = false;
                         AudioManager.PlaySound("GamerHit");
                         ScreenManager.mercuryEffect.Trigger(Gamer1.Position);
                         ScreenManager.MercuryParticleFired = true;
@@ -956,23 +956,23 @@ namespace PaintBoll2
 
                     //Stop the pain ball from passing through the rocks
                     //Obstacle one on the LHS
-                    if (index.Size.Intersects(Obstacle1Rectangle))
+                    if (ball.Size.Intersects(Obstacle1Rectangle))
                     {
-                        index.Visible = false;
+                        ball.Visible = false;
                         continue;
                     }
 
                     //Obstacle two is the middle bottom obstacle.
-                    if (index.Size.Intersects(Obstacle2Rectangle))
+                    if (ball.Size.Intersects(Obstacle2Rectangle))
                     {
-                        index.Visible = false;
+                        ball.Visible = false;
                         continue;
                     }
 
                     //Obstacle three is the RHS obsctacle with the sharp cone.
-                    if (index.Size.Intersects(Obstacle3Rectangle))
+                    if (ball.Size.Intersects(Obstacle3Rectangle))
                     {
-                        index.Visible = false;
+                        ball.Visible = false;
                         continue;
                     }
                 }
@@ -1066,14 +1066,14 @@ namespace PaintBoll2
             Vector2 bulletMoveDirection = new Vector2((float)Math.Cos(GamerAngle), (float)Math.Sin(GamerAngle));
             // Only an invisible ball is reused, so at most as many balls fly at once as the list
             // holds (two per gamer).
-            foreach (Fireball index in GamerBullets)
+            foreach (Fireball ball in GamerBullets)
             {
                 //List of Fireballs which contain a little bit more information than the Sprite class.
-                if (!index.Visible)
+                if (!ball.Visible)
                 {
                     // The start point is the nozzle offset rotated by the tank angle around the
                     // tank centre, so the ball leaves from the barrel tip.
-                    index.Fire(
+                    ball.Fire(
                         HelperClass.RotatePosDiffAroundCenter(
                         Gamer.Position,
                         ScreenManager.diffBetweenNozzleAgent,
@@ -1243,9 +1243,9 @@ namespace PaintBoll2
         {
             spriteBatch.Begin();
             SceneBackground.Draw(spriteBatch);
-            foreach (Fireball index in GamerOneBullets)
+            foreach (Fireball ball in GamerOneBullets)
             {
-                index.Draw(spriteBatch);
+                ball.Draw(spriteBatch);
             }
             // The crosshair is drawn unrotated with the tank's origin so it stays centred on the
             // tank whatever the facing.
@@ -1253,26 +1253,26 @@ namespace PaintBoll2
                             Color.White, 0.0f, Gamer1Origin, 1.0f, SpriteEffects.None, 0.0f);
             spriteBatch.Draw(Gamer1.mSpriteTexture, Gamer1.Position, null, Color.White, 
                 Gamer1Angle, Gamer1Origin, 1.0f, SpriteEffects.None, 0.0f);
-            foreach (Fireball index in GamerTwoBullets)
+            foreach (Fireball ball in GamerTwoBullets)
             {
-                index.Draw(spriteBatch);
+                ball.Draw(spriteBatch);
             }
             spriteBatch.Draw(Gamer2Crosshair.mSpriteTexture, Gamer2.Position, null,
                             Color.White, 0.0f, Gamer2Origin, 1.0f, SpriteEffects.None, 0.0f);
             spriteBatch.Draw(Gamer2.mSpriteTexture, Gamer2.Position, null, Color.White, Gamer2Angle, Gamer2Origin, 1.0f, SpriteEffects.None, 0.0f);
             // The overlay is drawn after tanks and balls so its rocks cover them.
             LevelOverlay.Draw(spriteBatch);
-            Vector2 newPosition = new Vector2(Gamer1.Position.X - 30, Gamer1.Position.Y - 60);
+            Vector2 splashbarPosition1 = new Vector2(Gamer1.Position.X - 30, Gamer1.Position.Y - 60);
             //Splash bar above each tank. (Goes up as a gamer is hit).
-            spriteBatch.Draw(SplashBar.mSpriteTexture, newPosition, Color.White);
+            spriteBatch.Draw(SplashBar.mSpriteTexture, splashbarPosition1, Color.White);
             // The fill width in pixels equals the hit level, so the bar grows one pixel per point,
             // reaching 100 pixels at game over.
-            spriteBatch.Draw(SplashColor.mSpriteTexture, new Rectangle((int)newPosition.X, (int)newPosition.Y,
+            spriteBatch.Draw(SplashColor.mSpriteTexture, new Rectangle((int)splashbarPosition1.X, (int)splashbarPosition1.Y,
                 Gamer1HitLevel, SplashColor.mSpriteTexture.Height), Color.White);
-            Vector2 newPosition2 = new Vector2(Gamer2.Position.X - 30, Gamer2.Position.Y - 60);
-            spriteBatch.Draw(SplashBar.mSpriteTexture, newPosition2, Color.White);
-            spriteBatch.Draw(SplashColor.mSpriteTexture, new Rectangle((int)newPosition2.X,
-                (int)newPosition2.Y, Gamer2HitLevel, SplashColor.mSpriteTexture.Height), Color.White);
+            Vector2 splashbarPosition2 = new Vector2(Gamer2.Position.X - 30, Gamer2.Position.Y - 60);
+            spriteBatch.Draw(SplashBar.mSpriteTexture, splashbarPosition2, Color.White);
+            spriteBatch.Draw(SplashColor.mSpriteTexture, new Rectangle((int)splashbarPosition2.X,
+                (int)splashbarPosition2.Y, Gamer2HitLevel, SplashColor.mSpriteTexture.Height), Color.White);
 
             spriteBatch.DrawString(ScreenManager.Font, gamerScores, new Vector2(600, vp.TitleSafeArea.Top), Color.White); //Total score
             //Gamer 1 section

@@ -521,11 +521,11 @@ namespace PaintBoll2
                     // gamer moves +X. Stick up (0,1) gives angle pi/2 and direction (0,1), so Y
                     // decreases. The direction is a unit vector, so speed does not depend on how
                     // far the stick is pushed.
-                    float movementAngle0 = (float)Math.Atan2(player1GamePadState.ThumbSticks.Left.Y,
+                    float movementAngle = (float)Math.Atan2(player1GamePadState.ThumbSticks.Left.Y,
                         -player1GamePadState.ThumbSticks.Left.X);
 
-                    ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos(movementAngle0),
-                        (float)(Math.Sin(movementAngle0)));
+                    ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos(movementAngle),
+                        (float)(Math.Sin(movementAngle)));
 
                     float holdCurrentAngle = Gamer1Angle;
                     
@@ -591,10 +591,10 @@ namespace PaintBoll2
                 {
                     // Same mapping as for Gamer1: the net step is (+X, -Y) in screen space at a
                     // fixed speed, whatever the stick deflection.
-                    float movementAngle0 = (float)Math.Atan2(player2GamePadState.ThumbSticks.Left.Y,
+                    float movementAngle = (float)Math.Atan2(player2GamePadState.ThumbSticks.Left.Y,
                         -player2GamePadState.ThumbSticks.Left.X);
-                    ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos(movementAngle0),
-                        (float)(Math.Sin(movementAngle0)));
+                    ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos(movementAngle),
+                        (float)(Math.Sin(movementAngle)));
                     float holdCurrentAngle = Gamer2Angle;
                     Gamer2Angle = (float)Math.Atan2(-player2GamePadState.ThumbSticks.Left.Y,
                         player2GamePadState.ThumbSticks.Left.X);
@@ -985,8 +985,8 @@ namespace PaintBoll2
                     ball._fireBall_Life = 700;
                     // The direction comes from the turret's current angle, so the ball leads along
                     // wherever the turret is turned, not straight at the gamer.
-                    Vector2 directionTowardGamer = new Vector2((float)(Math.Cos(turret1Angle)), (float)(Math.Sin(turret1Angle)));
-                    ball.Fire(Turret1.Position, ScreenManager.TurretBallShootingSpeed, directionTowardGamer);
+                    Vector2 turret1Direction = new Vector2((float)(Math.Cos(turret1Angle)), (float)(Math.Sin(turret1Angle)));
+                    ball.Fire(Turret1.Position, ScreenManager.TurretBallShootingSpeed, turret1Direction);
                     Turret1MissileRespawnInterval = ScreenManager.TurretBallRespawnInterval;
                 }
                 else
@@ -1095,8 +1095,8 @@ namespace PaintBoll2
                 {
                     ball.Visible = true;
                     ball._fireBall_Life = 700;
-                    Vector2 directionTowardGamer = new Vector2((float)(Math.Cos(turret2Angle)), (float)(Math.Sin(turret2Angle)));
-                    ball.Fire(Turret2.Position, ScreenManager.TurretBallShootingSpeed, directionTowardGamer);
+                    Vector2 turret2Direction = new Vector2((float)(Math.Cos(turret2Angle)), (float)(Math.Sin(turret2Angle)));
+                    ball.Fire(Turret2.Position, ScreenManager.TurretBallShootingSpeed, turret2Direction);
                     Turret2MissileRespawnInterval = ScreenManager.TurretBallRespawnInterval;
                 }
                 else
@@ -1179,7 +1179,7 @@ namespace PaintBoll2
         /// <param name="GamerAngle"></param>
         private void ShootBullet(Sprite Gamer, ref List<Fireball> GamerBullets, float GamerAngle)
         {
-            Vector2 directionTowardGamer = new Vector2((float)(Math.Cos(GamerAngle)), (float)(Math.Sin(GamerAngle)));
+            Vector2 bulletMoveDirection = new Vector2((float)(Math.Cos(GamerAngle)), (float)(Math.Sin(GamerAngle)));
 
             // Balls are reused: the first hidden ball is relaunched. LoadContent gives each gamer
             // two balls, and the caller fires only while one of them is hidden.
@@ -1191,7 +1191,7 @@ namespace PaintBoll2
                     // facing angle, so shots leave the barrel rather than the centre.
                     ball.Fire(HelperClass.RotatePosDiffAroundCenter(Gamer.Position, 
                         ScreenManager.diffBetweenNozzleAgent, GamerAngle),
-                        ScreenManager.GamerShootingSpeed, directionTowardGamer);
+                        ScreenManager.GamerShootingSpeed, bulletMoveDirection);
                     break;
                 }
             }

@@ -326,30 +326,30 @@ namespace PaintBoll2
             Gamer2PaintBallCounterPosition = new Vector2((float)CountersBackgroundGamer2.Position.X + 80, (float)CountersBackgroundGamer2.Position.Y + 10);
             Gamer2BlobCounterPosition = new Vector2((float)CountersBackgroundGamer2.Position.X + 80, (float)CountersBackgroundGamer2.Position.Y + 35);
 
-            Fireball ballClone1 = new Fireball();
-            ballClone1.LoadContent(content, "Ball");
-            ballClone1._fireBall_Life = (int)ScreenManager.BulletLife;
+            Fireball gamer1BallOne = new Fireball();
+            gamer1BallOne.LoadContent(content, "Ball");
+            gamer1BallOne._fireBall_Life = (int)ScreenManager.BulletLife;
             // Each player has a pool of two bullets, so at most two can be in flight at once.
             // Every ball uses the same "Ball" texture, which is why one pixel array serves all
             // ball tests.
-            GamerOneBullets.Add(ballClone1);
-            ballTextureData = new Color[ballClone1.mSpriteTexture.Width * ballClone1.mSpriteTexture.Height];
-            ballClone1.mSpriteTexture.GetData(ballTextureData);
+            GamerOneBullets.Add(gamer1BallOne);
+            ballTextureData = new Color[gamer1BallOne.mSpriteTexture.Width * gamer1BallOne.mSpriteTexture.Height];
+            gamer1BallOne.mSpriteTexture.GetData(ballTextureData);
 
-            Fireball ballClone2 = new Fireball();
-            ballClone2.LoadContent(content, "Ball");
-            ballClone2._fireBall_Life = (int)ScreenManager.BulletLife;
-            GamerOneBullets.Add(ballClone2);
+            Fireball gamer1BallTwo = new Fireball();
+            gamer1BallTwo.LoadContent(content, "Ball");
+            gamer1BallTwo._fireBall_Life = (int)ScreenManager.BulletLife;
+            GamerOneBullets.Add(gamer1BallTwo);
 
-            Fireball ballClone3 = new Fireball();
-            ballClone3.LoadContent(content, "Ball");
-            ballClone3._fireBall_Life = (int)ScreenManager.BulletLife;
-            GamerTwoBullets.Add(ballClone3);
+            Fireball gamer2BallOne = new Fireball();
+            gamer2BallOne.LoadContent(content, "Ball");
+            gamer2BallOne._fireBall_Life = (int)ScreenManager.BulletLife;
+            GamerTwoBullets.Add(gamer2BallOne);
 
-            Fireball ballClone4 = new Fireball();
-            ballClone4.LoadContent(content, "Ball");
-            ballClone4._fireBall_Life = (int)ScreenManager.BulletLife;
-            GamerTwoBullets.Add(ballClone4);
+            Fireball gamer2BallTwo = new Fireball();
+            gamer2BallTwo.LoadContent(content, "Ball");
+            gamer2BallTwo._fireBall_Life = (int)ScreenManager.BulletLife;
+            GamerTwoBullets.Add(gamer2BallTwo);
 
             // Every signed-in gamer's presence is set before play starts.
             foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
@@ -473,7 +473,7 @@ namespace PaintBoll2
                     float angle = (float)Math.Atan2((double)player1GamePadState.ThumbSticks.Left.Y, -(double)player1GamePadState.ThumbSticks.Left.X);
                     ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos((double)angle), (float)Math.Sin((double)angle));
 
-                    float reminisce1 = Gamer1Angle;
+                    float angleBeforeMove = Gamer1Angle;
 
                     //His turret points at the angle of the movement
                     Gamer1Angle = (float)Math.Atan2(-(double)player1GamePadState.ThumbSticks.Left.Y, (double)player1GamePadState.ThumbSticks.Left.X);
@@ -499,14 +499,14 @@ namespace PaintBoll2
                     {
                         // Restores the facing from before the move and zeroes positionVector. The
                         // refused move then has no effect on the right-stick check below.
-                        Gamer1Angle = reminisce1;
+                        Gamer1Angle = angleBeforeMove;
                         positionVector = new Vector2(0, 0);
                     }
                 }
 
                 if ((player1GamePadState.ThumbSticks.Right.Y != 0) || (player1GamePadState.ThumbSticks.Right.X != 0))
                 {
-                    float reminisce = Gamer1Angle;
+                    float angleBeforeAim = Gamer1Angle;
                     Gamer1Angle = (float)Math.Atan2(-(double)player1GamePadState.ThumbSticks.Right.Y, (double)player1GamePadState.ThumbSticks.Right.X);
 
                     // Movement has already been subtracted from Position at this point. Adding
@@ -515,7 +515,7 @@ namespace PaintBoll2
                     // refused.
                     if (!(goNoGoDecisionGamer1(new Vector2(Gamer1.Position.X + positionVector.X, Gamer1.Position.Y + positionVector.Y))))
                     {
-                        Gamer1Angle = reminisce;
+                        Gamer1Angle = angleBeforeAim;
                     }               
                 }
 
@@ -528,7 +528,7 @@ namespace PaintBoll2
                     ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos((double)angle), (float)Math.Sin((double)angle));
 
                     //Store orientation to revert in case of invalid move
-                    float reminisce1 = Gamer2Angle;
+                    float angleBeforeMove = Gamer2Angle;
 
                     //His turret points at the angle of the movement
                     Gamer2Angle = (float)Math.Atan2(-(double)player2GamePadState.ThumbSticks.Left.Y, (double)player2GamePadState.ThumbSticks.Left.X);
@@ -548,7 +548,7 @@ namespace PaintBoll2
                     }
                     else
                     {
-                        Gamer2Angle = reminisce1;
+                        Gamer2Angle = angleBeforeMove;
                         positionVector = new Vector2(0, 0);
                     }
 
@@ -556,12 +556,12 @@ namespace PaintBoll2
 
                 if ((player2GamePadState.ThumbSticks.Right.Y != 0) || (player2GamePadState.ThumbSticks.Right.X != 0))
                 {
-                    float reminisce = Gamer2Angle;
+                    float angleBeforeAim = Gamer2Angle;
                     Gamer2Angle = (float)Math.Atan2(-(double)player2GamePadState.ThumbSticks.Right.Y, (double)player2GamePadState.ThumbSticks.Right.X);
 
                     if (!(goNoGoDecisionGamer2(new Vector2(Gamer2.Position.X + positionVector.X, Gamer2.Position.Y + positionVector.Y))))
                     {
-                        Gamer2Angle = reminisce;
+                        Gamer2Angle = angleBeforeAim;
                     }
                 }
 
@@ -1129,25 +1129,25 @@ namespace PaintBoll2
         private void ShootBullet(Sprite Gamer, ref List<Fireball> GamerBullets,float GamerAngle)
         {
                 Vector2 motion = new Vector2((float)Math.Cos((double)GamerAngle), (float)Math.Sin((double)GamerAngle));
-                foreach (Fireball fbGamer1 in GamerBullets)
+                foreach (Fireball bullet in GamerBullets)
                 {
-                    if (!fbGamer1.Visible)
+                    if (!bullet.Visible)
                     {
-                        fbGamer1.Fire(HelperClass.RotatePosDiffAroundCenter(Gamer.Position, ScreenManager.diffBetweenNozzleAgent,GamerAngle), ScreenManager.GamerShootingSpeed, motion);
+                        bullet.Fire(HelperClass.RotatePosDiffAroundCenter(Gamer.Position, ScreenManager.diffBetweenNozzleAgent,GamerAngle), ScreenManager.GamerShootingSpeed, motion);
                         break;
                     }
                 }
         }
 
         /// <summary>
-        /// Returns true when the proposed position is free, despite the variable name. A position
+        /// Returns true when the proposed position is free. A position
         /// is refused when the player's mask overlaps the obstacle pixels or the other player's
         /// mask. AlterEgo is used as a scratch sprite, so its Position is overwritten on every
         /// call.
         /// </summary>
         private bool goNoGoDecisionGamer1(Vector2 newPosition)
         {
-            bool intersects = true;
+            bool isPermittedMove = true;
             AlterEgo.Position = newPosition;
             Matrix changedGamer1Transform = Matrix.CreateTranslation(new Vector3(-alterEgoOrigin, 0.0f)) * 
                                         Matrix.CreateTranslation(new Vector3(AlterEgo.Position, 0.0f));
@@ -1155,20 +1155,20 @@ namespace PaintBoll2
 
             if (gamer1Rectangle.Intersects(ObstacleRectangle) && (HelperClass.IntersectPixels(changedGamer1Transform, AlterEgo.mSpriteTexture.Width, AlterEgo.mSpriteTexture.Height, GamerOneTextureData, ObstacleTransform, Obstacles.mSpriteTexture.Width, Obstacles.mSpriteTexture.Height, ObstacleTextureData)))
             {
-                intersects = false;
+                isPermittedMove = false;
             }
             
             if (gamer1Rectangle.Intersects(GamerTwoRectangle) && (HelperClass.IntersectPixels(changedGamer1Transform, Gamer1.mSpriteTexture.Width, Gamer1.mSpriteTexture.Height, GamerOneTextureData, GamerTwoTransform, Gamer2.mSpriteTexture.Width, Gamer2.mSpriteTexture.Height, GamerOneTextureData)))
             {
-                intersects = false;
+                isPermittedMove = false;
             }
 
-            return intersects;
+            return isPermittedMove;
         }
 
         private bool goNoGoDecisionGamer2(Vector2 newPosition)
         {
-            bool intersects = true;
+            bool isPermittedMove = true;
             AlterEgo.Position = newPosition;
             Matrix changedGamer2Transform = Matrix.CreateTranslation(new Vector3(-alterEgoOrigin, 0.0f)) *
                                         Matrix.CreateTranslation(new Vector3(AlterEgo.Position, 0.0f));
@@ -1176,15 +1176,15 @@ namespace PaintBoll2
 
             if (gamer2Rectangle.Intersects(ObstacleRectangle) && (HelperClass.IntersectPixels(changedGamer2Transform, AlterEgo.mSpriteTexture.Width, AlterEgo.mSpriteTexture.Height, GamerOneTextureData, ObstacleTransform, Obstacles.mSpriteTexture.Width, Obstacles.mSpriteTexture.Height, ObstacleTextureData)))
             {
-                intersects = false;
+                isPermittedMove = false;
             }
 
             if (gamer2Rectangle.Intersects(GamerOneRectangle) && (HelperClass.IntersectPixels(changedGamer2Transform, Gamer2.mSpriteTexture.Width, Gamer2.mSpriteTexture.Height, GamerOneTextureData, GamerOneTransform, Gamer1.mSpriteTexture.Width, Gamer1.mSpriteTexture.Height, GamerOneTextureData)))
             {
-                intersects = false;
+                isPermittedMove = false;
             }
 
-            return intersects;
+            return isPermittedMove;
         }
         #endregion
 

@@ -1055,8 +1055,8 @@ namespace PaintBoll2
             // A chapter ends once: a later hit in the same update does not score it again.
             if (currentGameState == GameState.OverAndOut)
                 return;
-            SignedInGamer winnerGamerTag;
-            string winnerGamerTagString = String.Empty;
+            SignedInGamer winner;
+            string winnerGamertag = String.Empty;
 
             if (winningGamer == 0)
             {
@@ -1066,7 +1066,7 @@ namespace PaintBoll2
                 this.ScreenManager.LevelWinner = 0;
                 // A player without a signed-in profile gets a null entry. The popup then shows an
                 // empty winner name.
-                winnerGamerTag = Gamer.SignedInGamers[(PlayerIndex)this.ScreenManager.ActiveControllers[0]];
+                winner = Gamer.SignedInGamers[(PlayerIndex)this.ScreenManager.ActiveControllers[0]];
             }
             else
             {
@@ -1074,7 +1074,7 @@ namespace PaintBoll2
 
                 // winner Gamer Two
                 this.ScreenManager.LevelWinner = 1;
-                winnerGamerTag = Gamer.SignedInGamers[(PlayerIndex)this.ScreenManager.ActiveControllers[1]];
+                winner = Gamer.SignedInGamers[(PlayerIndex)this.ScreenManager.ActiveControllers[1]];
             }
             
             // The score text is rebuilt here because Draw only reads this string.
@@ -1090,9 +1090,9 @@ namespace PaintBoll2
             // ends.
             BlobDroppedGamer1 = false;
             BlobDroppedGamer2 = false;
-            if (winnerGamerTag != null)
+            if (winner != null)
             {
-                winnerGamerTagString = winnerGamerTag.Gamertag;
+                winnerGamertag = winner.Gamertag;
             }
             resetControllerVibration();
             // The turret is switched off and vibration strength is set to zero, so any later hit
@@ -1102,7 +1102,7 @@ namespace PaintBoll2
 
             resetControllerVibration();
 
-            this.ScreenManager.PopUpInformation("Level winner: " + winnerGamerTagString);
+            this.ScreenManager.PopUpInformation("Level winner: " + winnerGamertag);
         }
 
         /// <summary>
@@ -1134,25 +1134,25 @@ namespace PaintBoll2
             AlterEgo.Position = newPosition;
 
             //Rectangle Solution
-            Matrix GamerOneTransform = Matrix.CreateTranslation(new Vector3(-alterEgoOrigin, 0.0f)) * Matrix.CreateTranslation(new Vector3(AlterEgo.Position, 0.0f));
-            Rectangle GamerOneRectangle = HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, AlterEgo.mSpriteTexture.Width, AlterEgo.mSpriteTexture.Height), GamerOneTransform);
+            Matrix alterEgoTransform = Matrix.CreateTranslation(new Vector3(-alterEgoOrigin, 0.0f)) * Matrix.CreateTranslation(new Vector3(AlterEgo.Position, 0.0f));
+            Rectangle alterEgoRectangle = HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, AlterEgo.mSpriteTexture.Width, AlterEgo.mSpriteTexture.Height), alterEgoTransform);
 
             // Check for obstacle hit
-            if (GamerOneRectangle.Intersects(Obstacle1Rectangle))
+            if (alterEgoRectangle.Intersects(Obstacle1Rectangle))
             {
                 // Check pixel per pixel if hit is real
-                if (GamerOneRectangle.Intersects(RailingInnerRectTop))
+                if (alterEgoRectangle.Intersects(RailingInnerRectTop))
                 {
                     if (HelperClass.IntersectPixels(RectTopTransform, RailingTopRect.mSpriteTexture.Width, RailingTopRect.mSpriteTexture.Height,
-                                            rectTopTextureData, GamerOneTransform, AlterEgo.mSpriteTexture.Width, AlterEgo.mSpriteTexture.Height, GamerOneTextureData))
+                                            rectTopTextureData, alterEgoTransform, AlterEgo.mSpriteTexture.Width, AlterEgo.mSpriteTexture.Height, GamerOneTextureData))
                     {
                         isPermittedMove = false;
                     }
                 }
-                else if (GamerOneRectangle.Intersects(RailingInnerRectBottom))
+                else if (alterEgoRectangle.Intersects(RailingInnerRectBottom))
                 {
                     if (HelperClass.IntersectPixels(RectBottomTransform, RailingBottomRect.mSpriteTexture.Width, RailingBottomRect.mSpriteTexture.Height,
-                                            rectBottomTextureData, GamerOneTransform, AlterEgo.mSpriteTexture.Width, AlterEgo.mSpriteTexture.Height, GamerOneTextureData))
+                                            rectBottomTextureData, alterEgoTransform, AlterEgo.mSpriteTexture.Width, AlterEgo.mSpriteTexture.Height, GamerOneTextureData))
                     {
                         isPermittedMove = false;
                     }
@@ -1160,21 +1160,21 @@ namespace PaintBoll2
                 }
                 // This is a separate if, not an else, so the middle band blocks even when a strip
                 // test has already passed.
-                if (GamerOneRectangle.Intersects(RailingMidRect))
+                if (alterEgoRectangle.Intersects(RailingMidRect))
                 {
                     isPermittedMove = false;
                 }
             }
-            else if (GamerOneRectangle.Intersects(Obstacle2Rectangle))
+            else if (alterEgoRectangle.Intersects(Obstacle2Rectangle))
             {
                 isPermittedMove = false;
             }
 
             // Player 2's current rectangle is used. Moving into the other player is refused when
             // their visible pixels overlap.
-            if (GamerOneRectangle.Intersects(GamerTwoRectangle))
+            if (alterEgoRectangle.Intersects(GamerTwoRectangle))
             {
-                if (HelperClass.IntersectPixels(GamerOneTransform, Gamer1.mSpriteTexture.Width, Gamer1.mSpriteTexture.Height, GamerOneTextureData,
+                if (HelperClass.IntersectPixels(alterEgoTransform, Gamer1.mSpriteTexture.Width, Gamer1.mSpriteTexture.Height, GamerOneTextureData,
                                                 GamerTwoTransform, Gamer2.mSpriteTexture.Width, Gamer2.mSpriteTexture.Height, GamerOneTextureData))
                 {
                     isPermittedMove = false;

@@ -994,20 +994,20 @@ namespace PaintBoll2
             // A chapter ends once: a later hit in the same update does not score it again.
             if (currentGameState == GameState.OverAndOut)
                 return;
-            SignedInGamer disclosedWinner;
-            string Manifest = string.Empty;
+            SignedInGamer winner;
+            string winnerGamertag = string.Empty;
 
             if (winningGamer==0)
             {
                 ScreenManager.Gamer1Score++;
                 ScreenManager.LevelWinner = 0;
-                disclosedWinner = Gamer.SignedInGamers[(PlayerIndex)ScreenManager.ActiveControllers[0]];
+                winner = Gamer.SignedInGamers[(PlayerIndex)ScreenManager.ActiveControllers[0]];
             }
             else
             {
                 ScreenManager.Gamer2Score++;
                 ScreenManager.LevelWinner = 1;
-                disclosedWinner = Gamer.SignedInGamers[(PlayerIndex)ScreenManager.ActiveControllers[1]];
+                winner = Gamer.SignedInGamers[(PlayerIndex)ScreenManager.ActiveControllers[1]];
             }
 
             gamerScores = ScreenManager.Gamer1Score + " : " + ScreenManager.Gamer2Score;
@@ -1020,8 +1020,8 @@ namespace PaintBoll2
 
             currentGameState = GameState.OverAndOut;
 
-            if (disclosedWinner != null)
-                Manifest = disclosedWinner.Gamertag;
+            if (winner != null)
+                winnerGamertag = winner.Gamertag;
 
             resetControllerVibration();
             
@@ -1033,7 +1033,7 @@ namespace PaintBoll2
             currentVibration = 0f;
             resetControllerVibration();
             
-            ScreenManager.PopUpInformation("Level winner: " + Manifest);
+            ScreenManager.PopUpInformation("Level winner: " + winnerGamertag);
         }
 
         /// <summary>

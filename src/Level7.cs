@@ -769,15 +769,15 @@ namespace PaintBoll2
             
             
             // Draw Color Splash Bar for Gamers and fill it with a width based on Gamer's object hitcount
-            Vector2 gamer1HitLevel = new Vector2(Gamer1.Position.X - 30, Gamer1.Position.Y - 60);
-            spriteBatch.Draw(SplashBar.mSpriteTexture, gamer1HitLevel, Color.White);             
+            Vector2 splashbarPosition1 = new Vector2(Gamer1.Position.X - 30, Gamer1.Position.Y - 60);
+            spriteBatch.Draw(SplashBar.mSpriteTexture, splashbarPosition1, Color.White);             
             // The fill width is the hit level in pixels, 0 to 100 or more, so SplashBar is
             // expected to be about 100 pixels wide.
-            spriteBatch.Draw(SplashColor.mSpriteTexture, new Rectangle((int)gamer1HitLevel.X, (int)gamer1HitLevel.Y, Gamer1HitLevel, SplashColor.mSpriteTexture.Height), Color.White);
+            spriteBatch.Draw(SplashColor.mSpriteTexture, new Rectangle((int)splashbarPosition1.X, (int)splashbarPosition1.Y, Gamer1HitLevel, SplashColor.mSpriteTexture.Height), Color.White);
 
-            Vector2 gamer2HitLevel = new Vector2(Gamer2.Position.X - 30, Gamer2.Position.Y - 60);
-            spriteBatch.Draw(SplashBar.mSpriteTexture, gamer2HitLevel, Color.White);
-            spriteBatch.Draw(SplashColor.mSpriteTexture,new Rectangle((int)gamer2HitLevel.X, (int)gamer2HitLevel.Y, Gamer2HitLevel, SplashColor.mSpriteTexture.Height), Color.White);
+            Vector2 splashbarPosition2 = new Vector2(Gamer2.Position.X - 30, Gamer2.Position.Y - 60);
+            spriteBatch.Draw(SplashBar.mSpriteTexture, splashbarPosition2, Color.White);
+            spriteBatch.Draw(SplashColor.mSpriteTexture,new Rectangle((int)splashbarPosition2.X, (int)splashbarPosition2.Y, Gamer2HitLevel, SplashColor.mSpriteTexture.Height), Color.White);
 
             // The overlay is drawn after the players and bars, over them, and before the HUD text
             // and counters.

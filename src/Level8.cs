@@ -151,7 +151,7 @@ namespace PaintBoll2
         /// Column of the 64-pixel medallion strip to draw. Next(9) gives 0 to 8, so the sheet must
         /// hold at least nine frames.
         /// </summary>
-        int randomMedallionCounter;
+        int medallionFrame;
         List<Vector2> ListOfMedallionPositions = new List<Vector2>();
          Vector2 Gamer1PaintBallCounterPosition;
          Vector2 Gamer2PaintBallCounterPosition;
@@ -238,13 +238,13 @@ namespace PaintBoll2
 
             currentGameState = GameState.LevelInProgress;
 
-            Fireball theNewFireBall = new Fireball();
-            theNewFireBall.LoadContent(content, "Ball");
-            Turret1Balls.Add(theNewFireBall);
+            Fireball turret1Ball = new Fireball();
+            turret1Ball.LoadContent(content, "Ball");
+            Turret1Balls.Add(turret1Ball);
 
-            Fireball theNewFireBall1 = new Fireball();
-            theNewFireBall1.LoadContent(content, "Ball");
-            Turret2Balls.Add(theNewFireBall1);
+            Fireball turret2Ball = new Fireball();
+            turret2Ball.LoadContent(content, "Ball");
+            Turret2Balls.Add(turret2Ball);
 
             // Drops the time spent loading, so the first Update does not see one huge elapsed
             // step.
@@ -291,22 +291,18 @@ namespace PaintBoll2
             // Medallion hit box is a fixed 100×100 from the draw position, wider than the 64×64
             // frame that is drawn.
             MedallionRect = new Rectangle((int)MedallionToPick.Position.X, (int)MedallionToPick.Position.Y, 100, 100);
-            randomMedallionCounter = random.Next(9);
+            medallionFrame = random.Next(9);
 
             Turret1.LoadContent(content, "Turret1");
             Turret1.Scale = 1;
-            float screenLeft = 310;
-            float screenBottom = 370;
-            Turret1.Position = new Vector2(screenLeft, screenBottom);
+            Turret1.Position = new Vector2(310, 370);
             // Pivot 37 pixels in from the texture's left edge, half way down. Rotation and the
             // drawn barrel turn around this point, not the texture centre.
             Turret1Origin = new Vector2(37, Turret1.mSpriteTexture.Height / 2);
 
             Turret2.LoadContent(content, "Turret1");
             Turret2.Scale = 1;
-            screenLeft = 1005;
-            screenBottom = 370;
-            Turret2.Position = new Vector2(screenLeft, screenBottom);
+            Turret2.Position = new Vector2(1005, 370);
             Turret2Origin = new Vector2(37, Turret2.mSpriteTexture.Height / 2);
             // Turret bounds are worked out once with the starting angle. Later rotation in Update
             // does not change these rectangles.
@@ -380,32 +376,32 @@ namespace PaintBoll2
 
             // Each player has a pool of two bullets. ShootBullet only reuses an invisible one, so
             // at most two of a player's shots are in flight at once.
-            Fireball theNewFireBall2 = new Fireball();
-            theNewFireBall2.LoadContent(content, "Ball");
-            theNewFireBall2._fireBall_Life = this.ScreenManager.BulletLife;
-            GamerOneBullets.Add(theNewFireBall2);
+            Fireball gamer1BallOne = new Fireball();
+            gamer1BallOne.LoadContent(content, "Ball");
+            gamer1BallOne._fireBall_Life = this.ScreenManager.BulletLife;
+            GamerOneBullets.Add(gamer1BallOne);
 
 
 
             // Taken from a player bullet but used for turret balls. This is only valid while every
             // pool loads the same "Ball" texture.
-            ballTextureData = new Color[theNewFireBall2.mSpriteTexture.Width * theNewFireBall2.mSpriteTexture.Height];
-            theNewFireBall2.mSpriteTexture.GetData(ballTextureData);
+            ballTextureData = new Color[gamer1BallOne.mSpriteTexture.Width * gamer1BallOne.mSpriteTexture.Height];
+            gamer1BallOne.mSpriteTexture.GetData(ballTextureData);
 
-            Fireball theNewFireBall3 = new Fireball();
-            theNewFireBall3.LoadContent(content, "Ball");
-            theNewFireBall3._fireBall_Life = this.ScreenManager.BulletLife;
-            GamerOneBullets.Add(theNewFireBall3);
+            Fireball gamer1BallTwo = new Fireball();
+            gamer1BallTwo.LoadContent(content, "Ball");
+            gamer1BallTwo._fireBall_Life = this.ScreenManager.BulletLife;
+            GamerOneBullets.Add(gamer1BallTwo);
 
-            Fireball theNewFireBall4 = new Fireball();
-            theNewFireBall4.LoadContent(content, "Ball");
-            theNewFireBall4._fireBall_Life = this.ScreenManager.BulletLife;
-            GamerTwoBullets.Add(theNewFireBall4);
+            Fireball gamer2BallOne = new Fireball();
+            gamer2BallOne.LoadContent(content, "Ball");
+            gamer2BallOne._fireBall_Life = this.ScreenManager.BulletLife;
+            GamerTwoBullets.Add(gamer2BallOne);
 
-            Fireball theNewFireBall5 = new Fireball();
-            theNewFireBall5.LoadContent(content, "Ball");
-            theNewFireBall5._fireBall_Life = this.ScreenManager.BulletLife;
-            GamerTwoBullets.Add(theNewFireBall5);         
+            Fireball gamer2BallTwo = new Fireball();
+            gamer2BallTwo.LoadContent(content, "Ball");
+            gamer2BallTwo._fireBall_Life = this.ScreenManager.BulletLife;
+            GamerTwoBullets.Add(gamer2BallTwo);         
             
 
             // Every signed-in profile, including ones not in this duel, is shown as playing a
@@ -724,7 +720,7 @@ namespace PaintBoll2
                         ScreenManager.MercuryParticleFired = true;
 
                         AudioManager.PlaySound("CorrectAnswer");
-                        randomMedallionCounter = random.Next(9);
+                        medallionFrame = random.Next(9);
 
                         // getNewMedallionPosition also writes MedallionRect. The line below
                         // rebuilds it from the committed position so the two stay in step.
@@ -774,17 +770,17 @@ namespace PaintBoll2
         private Vector2 getNewMedallionPosition()
         {
             Vector2 theNewPosition = Vector2.Zero;
-            var isGoodDecision = true;
-            while(isGoodDecision)
+            var isBadPosition = true;
+            while(isBadPosition)
             {
                 theNewPosition = ListOfMedallionPositions[random.Next(ListOfMedallionPositions.Count)];
 
                 MedallionRect = new Rectangle((int)theNewPosition.X, (int)theNewPosition.Y, 100, 100);
-                isGoodDecision = false;
+                isBadPosition = false;
                 if (theNewPosition.Equals(MedallionToPick.Position) ||
                     MedallionRect.Intersects(GamerOneRectangle) ||
                      MedallionRect.Intersects(GamerTwoRectangle))
-                    isGoodDecision = true;
+                    isBadPosition = true;
             }
             return theNewPosition;
         }
@@ -821,7 +817,7 @@ namespace PaintBoll2
                         ScreenManager.MercuryParticleFired = true;
 
                         AudioManager.PlaySound("CorrectAnswer");
-                        randomMedallionCounter = random.Next(9);
+                        medallionFrame = random.Next(9);
 
                         MedallionToPick.Position = getNewMedallionPosition();
                         MedallionRect = new Rectangle((int)MedallionToPick.Position.X, (int)MedallionToPick.Position.Y,
@@ -866,7 +862,7 @@ namespace PaintBoll2
             {
                 if (ball.Visible)
                 {
-                    bool Decision = false;
+                    bool hit = false;
 
                     ball.Update(theGameTime);
 
@@ -881,7 +877,7 @@ namespace PaintBoll2
                                                        GamerOneTransform, AlterEgo.mSpriteTexture.Width,
                                                        AlterEgo.mSpriteTexture.Height, GamerOneTextureData))
                         {
-                            Decision = true;
+                            hit = true;
                             
                             ScreenManager.mercuryEffect.Trigger(Gamer1.Position);
                             ScreenManager.MercuryParticleFired = true;
@@ -905,7 +901,7 @@ namespace PaintBoll2
                                                       GamerTwoTransform, AlterEgo.mSpriteTexture.Width,
                                                       AlterEgo.mSpriteTexture.Height, GamerOneTextureData))
                         {
-                            Decision = true;
+                            hit = true;
                             
                             ScreenManager.mercuryEffect.Trigger(Gamer2.Position);
                             ScreenManager.MercuryParticleFired = true;
@@ -922,7 +918,7 @@ namespace PaintBoll2
                     }
                     #endregion
 
-                    if (Decision)
+                    if (hit)
                     {
                         AudioManager.PlaySound("GamerHit");
                         isControllerVibrating = true;
@@ -960,7 +956,7 @@ namespace PaintBoll2
             {
                 if (ball.Visible)
                 {
-                    bool Decision = false;
+                    bool hit = false;
 
                     ball.Update(theGameTime);
 
@@ -973,7 +969,7 @@ namespace PaintBoll2
                                                        GamerOneTransform, AlterEgo.mSpriteTexture.Width,
                                                        AlterEgo.mSpriteTexture.Height, GamerOneTextureData))
                         {
-                            Decision = true;
+                            hit = true;
                             
                             ScreenManager.mercuryEffect.Trigger(Gamer1.Position);
                             ScreenManager.MercuryParticleFired = true;
@@ -997,7 +993,7 @@ namespace PaintBoll2
                                                       GamerTwoTransform, AlterEgo.mSpriteTexture.Width,
                                                       AlterEgo.mSpriteTexture.Height, GamerOneTextureData))
                         {
-                            Decision = true;
+                            hit = true;
                             ScreenManager.mercuryEffect.Trigger(Gamer2.Position);
                             ScreenManager.MercuryParticleFired = true;
 
@@ -1013,7 +1009,7 @@ namespace PaintBoll2
                     }
                     #endregion
 
-                    if (Decision)
+                    if (hit)
                     {
                         AudioManager.PlaySound("GamerHit");
                         isControllerVibrating = true;
@@ -1206,11 +1202,11 @@ namespace PaintBoll2
             SceneBackground.Draw(spriteBatch);
             #region -|Draw The Medallions|-
 
-            // Picks frame randomMedallionCounter from a horizontal strip of 64-pixel cells. The +1
+            // Picks frame medallionFrame from a horizontal strip of 64-pixel cells. The +1
             // skips a one-pixel left border, for example frame 3 starts at x=193.
             spriteBatch.Draw(MedallionToPick.mSpriteTexture,
                              MedallionToPick.Position,
-                            new Rectangle(randomMedallionCounter * 64 + 1, 0, 64, 64),
+                            new Rectangle(medallionFrame * 64 + 1, 0, 64, 64),
                              Color.White,
                              0.0f,
                              MedallionToPick.Origin,
@@ -1307,21 +1303,19 @@ namespace PaintBoll2
             // equals the meter, so 100 means a 100-pixel bar.
             Vector2 Gamer1HitBarPosition = new Vector2(Gamer1.Position.X - 30, Gamer1.Position.Y - 60);
             spriteBatch.Draw(SplashBar.mSpriteTexture, Gamer1HitBarPosition, Color.White);
-            int player1TextureWidth = Gamer1HitLevel;
             spriteBatch.Draw(SplashColor.mSpriteTexture,
                              new Rectangle((int)Gamer1HitBarPosition.X,
                                            (int)Gamer1HitBarPosition.Y,
-                                           player1TextureWidth,
+                                           Gamer1HitLevel,
                                            SplashColor.mSpriteTexture.Height),
                              Color.White);
 
             Vector2 Gamer2HitBarPosition = new Vector2(Gamer2.Position.X - 30, Gamer2.Position.Y - 60);
             spriteBatch.Draw(SplashBar.mSpriteTexture, Gamer2HitBarPosition, Color.White);
-            int player2TextureWidth = Gamer2HitLevel;
             spriteBatch.Draw(SplashColor.mSpriteTexture,
                              new Rectangle((int)Gamer2HitBarPosition.X,
                                            (int)Gamer2HitBarPosition.Y,
-                                           player2TextureWidth,
+                                           Gamer2HitLevel,
                                            SplashColor.mSpriteTexture.Height),
                              Color.White);
 

@@ -255,7 +255,7 @@ namespace PaintBoll2
         /// Counts active frames; at 500 the screen exits, so its display time depends on the update
         /// rate rather than on wall-clock time.
         /// </summary>
-        int CCDisplayCounter;
+        int displayFrameCount;
         SpriteBatch spriteBatch;
         private Sprite OtherTitlesSprite;
         ContentManager content;
@@ -328,8 +328,8 @@ namespace PaintBoll2
 
             if (IsActive)
             {
-                if (CCDisplayCounter < 500)
-                    CCDisplayCounter++;
+                if (displayFrameCount < 500)
+                    displayFrameCount++;
                 else
                     ExitScreen();
             }

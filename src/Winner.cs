@@ -40,7 +40,7 @@ namespace PaintBoll2
 
         private Vector2 trainee1ScorePosition;
         private Vector2 trainee2ScorePosition;
-        private const float moveScale = 150.0f;
+        private const float avatarScale = 150.0f;
         private const string userPreferencesFile = "UserPreferences.xml";
 
         //Lighting System Instances
@@ -372,10 +372,10 @@ namespace PaintBoll2
             // The rotation is applied after the translation, so the offset itself is rotated. The
             // point (200, -15, 35) turned -90° about Y ends up at (-35, -15, 200). The scale of
             // 150 applies only to the avatar model.
-            this.world_ControllingPlayer = Matrix.CreateScale(moveScale) *
+            this.world_ControllingPlayer = Matrix.CreateScale(avatarScale) *
                                                           Matrix.CreateTranslation(new Vector3(200.0f * 1.0f, -15.0f, 35.0f)) * Matrix.CreateRotationY(MathHelper.ToRadians(-90.0f));
             // With the same rotation, (-120, -15, 35) ends up at (-35, -15, -120).
-            this.world_SubordinatePlayer = Matrix.CreateScale(moveScale) *
+            this.world_SubordinatePlayer = Matrix.CreateScale(avatarScale) *
                                                           Matrix.CreateTranslation(new Vector3(-120.0f * 1.0f, -15.0f, 35.0f)) * Matrix.CreateRotationY(MathHelper.ToRadians(-90.0f));
 
             //Initialise the viewport and the controller buttons for the tutorial
@@ -528,13 +528,13 @@ namespace PaintBoll2
         /// </summary>
         private void TryToLoadPlayer2Avatar()
         {
-            var gamer_Controlling = Gamer.SignedInGamers[this.subordinatePlayer];
-            if (gamer_Controlling != null)
+            var gamer_Subordinate = Gamer.SignedInGamers[this.subordinatePlayer];
+            if (gamer_Subordinate != null)
             {
-                AvatarDescription.BeginGetFromGamer(gamer_Controlling, LoadAvatar2Description, null);
+                AvatarDescription.BeginGetFromGamer(gamer_Subordinate, LoadAvatar2Description, null);
                 if (Gamer2Thumbnail != null)
                     return;
-                GamerProfile profile_player2 = gamer_Controlling.GetProfile();
+                GamerProfile profile_player2 = gamer_Subordinate.GetProfile();
                 Gamer2Thumbnail = new Sprite();
                 Gamer2Thumbnail.Scale = 0.5f;
                 using (System.IO.Stream picture = profile_player2.GetGamerPicture())
@@ -895,24 +895,24 @@ namespace PaintBoll2
                 KeyboardState ks = Keyboard.GetState();
                 MouseState mouseState = Mouse.GetState();
 
-                float speed = 0.3f;
-                float speed2 = 2.0f;
+                float turnSpeed = 0.3f;
+                float moveSpeed = 2.0f;
 
                 if (gamePad.IsConnected)
                 {
-                    // A full right trigger slows both turn and move speed by 10%: speed 0.3
-                    // becomes 0.27 and speed2 becomes 1.8.
-                    speed *= (1.0f - (gamePad.Triggers.Right* 0.1f));
-                    speed2 *= (1.0f - (gamePad.Triggers.Right * 0.1f));
+                    // A full right trigger slows both turn and move speed by 10%: turnSpeed 0.3
+                    // becomes 0.27 and moveSpeed becomes 1.8.
+                    turnSpeed *= (1.0f - (gamePad.Triggers.Right* 0.1f));
+                    moveSpeed *= (1.0f - (gamePad.Triggers.Right * 0.1f));
                 }
                 else if (mouseState.RightButton == ButtonState.Pressed)
                 	{
-                        speed2 *= 0.25f;
+                        moveSpeed *= 0.25f;
                     }
 
                 if (gamePad.IsConnected)
                 {
-                    viewRotation -= new Vector3(gamePad.ThumbSticks.Right.X * speed, gamePad.ThumbSticks.Right.Y * speed, 0);
+                    viewRotation -= new Vector3(gamePad.ThumbSticks.Right.X * turnSpeed, gamePad.ThumbSticks.Right.Y * turnSpeed, 0);
                 }
 
                 else
@@ -927,8 +927,8 @@ namespace PaintBoll2
                     // which would cause a large jump on the first frame.
                     if (!firstMouseSample)
                     {
-                        viewRotation.X += MathHelper.ToRadians((mouseX - mouseState.X) * speed * 1.5f);
-                        viewRotation.Y -= MathHelper.ToRadians((mouseY - mouseState.Y) * speed * 1.5f);
+                        viewRotation.X += MathHelper.ToRadians((mouseX - mouseState.X) * turnSpeed * 1.5f);
+                        viewRotation.Y -= MathHelper.ToRadians((mouseY - mouseState.Y) * turnSpeed * 1.5f);
                     }
                     else
                     {
@@ -961,7 +961,7 @@ namespace PaintBoll2
                 {
                     // update viewPosition based on gamepad movement
                     this.viewPosition += Vector3.Transform(
-                                             new Vector3(speed2, 0, speed2) *
+                                             new Vector3(moveSpeed, 0, moveSpeed) *
                                              new Vector3(-gamePad.ThumbSticks.Left.X, 0.0f, gamePad.ThumbSticks.Left.Y),
                                              cursorRotation);
                 }
@@ -981,7 +981,7 @@ namespace PaintBoll2
 
                     // Movement is rotated by the current look rotation, so forward follows where
                     // the camera faces. The Y component is always zero before the rotation.
-                    this.viewPosition +=  Vector3.Transform(new Vector3(speed2, 0, speed2) * responseDir, cursorRotation);
+                    this.viewPosition +=  Vector3.Transform(new Vector3(moveSpeed, 0, moveSpeed) * responseDir, cursorRotation);
 
                 }
             }
@@ -994,39 +994,39 @@ namespace PaintBoll2
         private Matrix GetViewMatrix()
         {
 
-            Vector3 Loc_cameraPosition;
-            Vector3 Loc_cameraLookatVector;
+            Vector3 cameraPosition;
+            Vector3 cameraTarget;
 
             // The look-at point is offset by (-1.4, -0.2, -0.1) from the position; only this
             // direction matters to CreateLookAt.
-            Loc_cameraPosition = new Vector3(363f, 258f, 105f);
-            Loc_cameraLookatVector = new Vector3(361.6f, 257.8f, 104.9f);
+            cameraPosition = new Vector3(363f, 258f, 105f);
+            cameraTarget = new Vector3(361.6f, 257.8f, 104.9f);
 
-            return Matrix.CreateLookAt(Loc_cameraPosition, Loc_cameraLookatVector, Vector3.Up);
+            return Matrix.CreateLookAt(cameraPosition, cameraTarget, Vector3.Up);
         }
 
         
         private Matrix GetVictorySequenceViewMatrix_ControllingPlayer()
         {
-            Vector3 Loc_cameraPosition;
-            Vector3 Loc_cameraLookatVector;
+            Vector3 cameraPosition;
+            Vector3 cameraTarget;
 
-            Loc_cameraPosition = new Vector3(201.2457f, 107.1382f, 118.5423f);
-            Loc_cameraLookatVector = new Vector3(200.2635f, 107.1204f, 118.3554f);
+            cameraPosition = new Vector3(201.2457f, 107.1382f, 118.5423f);
+            cameraTarget = new Vector3(200.2635f, 107.1204f, 118.3554f);
 
-            return Matrix.CreateLookAt(Loc_cameraPosition, Loc_cameraLookatVector, Vector3.Up);
+            return Matrix.CreateLookAt(cameraPosition, cameraTarget, Vector3.Up);
         }
 
 
         private Matrix GetVictorySequenceViewMatrix_SubordinatePlayer()
         {
-            Vector3 Loc_cameraPosition;
-            Vector3 Loc_cameraLookatVector;
+            Vector3 cameraPosition;
+            Vector3 cameraTarget;
 
-            Loc_cameraPosition = new Vector3(163.1053f, 137.0417f, -157.8305f);
-            Loc_cameraLookatVector = new Vector3(162.2876f, 136.8373f, -157.2924f);
+            cameraPosition = new Vector3(163.1053f, 137.0417f, -157.8305f);
+            cameraTarget = new Vector3(162.2876f, 136.8373f, -157.2924f);
 
-            return Matrix.CreateLookAt(Loc_cameraPosition, Loc_cameraLookatVector, Vector3.Up);
+            return Matrix.CreateLookAt(cameraPosition, cameraTarget, Vector3.Up);
         }
 
 
