@@ -561,15 +561,15 @@ namespace PaintBoll2
                    Matrix.CreateTranslation(new Vector3(Gamer1.Position, 0.0f));
             GamerOneRectangle = HelperClass.CalculateBoundingRectangle(
                 new Rectangle(0, 0,
-                (int)AlterEgo.mSpriteTexture.Width,
-                (int)AlterEgo.mSpriteTexture.Height),
+                AlterEgo.mSpriteTexture.Width,
+                AlterEgo.mSpriteTexture.Height),
                 GamerOneTransform);
             GamerTwoTransform = Matrix.CreateTranslation(new Vector3(-alterEgoOrigin, 0.0f)) *
                    Matrix.CreateTranslation(new Vector3(Gamer2.Position, 0.0f));
             GamerTwoRectangle = HelperClass.CalculateBoundingRectangle(
                 new Rectangle(0, 0,
-                (int)AlterEgo.mSpriteTexture.Width,
-                (int)AlterEgo.mSpriteTexture.Height),
+                AlterEgo.mSpriteTexture.Width,
+                AlterEgo.mSpriteTexture.Height),
                 GamerTwoTransform);
         }
         #endregion
@@ -712,8 +712,8 @@ namespace PaintBoll2
                            Matrix.CreateTranslation(new Vector3(Gamer1.Position, 0.0f));
                         GamerOneRectangle = HelperClass.CalculateBoundingRectangle(
                             new Rectangle(0, 0,
-                            (int)AlterEgo.mSpriteTexture.Width,
-                            (int)AlterEgo.mSpriteTexture.Height),
+                            AlterEgo.mSpriteTexture.Width,
+                            AlterEgo.mSpriteTexture.Height),
                             GamerOneTransform);
                     }
                     else
@@ -773,8 +773,8 @@ namespace PaintBoll2
                            Matrix.CreateTranslation(new Vector3(Gamer2.Position, 0.0f));
                         GamerTwoRectangle = HelperClass.CalculateBoundingRectangle(
                             new Rectangle(0, 0,
-                            (int)AlterEgo.mSpriteTexture.Width,
-                            (int)AlterEgo.mSpriteTexture.Height),
+                            AlterEgo.mSpriteTexture.Width,
+                            AlterEgo.mSpriteTexture.Height),
                             GamerTwoTransform); 
                     }
 
@@ -1111,8 +1111,8 @@ namespace PaintBoll2
             // tanks, not the tank textures themselves.
             Rectangle alterEgoRectangle = HelperClass.CalculateBoundingRectangle(
                 new Rectangle(0, 0,
-                (int)AlterEgo.mSpriteTexture.Width,
-                (int)AlterEgo.mSpriteTexture.Height),
+                AlterEgo.mSpriteTexture.Width,
+                AlterEgo.mSpriteTexture.Height),
                 alterEgoTransform);
             //Test one, search for the rocks on the screen, the LHS coloum rocks;
 
@@ -1182,8 +1182,8 @@ namespace PaintBoll2
                Matrix.CreateTranslation(new Vector3(AlterEgo.Position, 0.0f));
             Rectangle alterEgoRectangle = HelperClass.CalculateBoundingRectangle(
                 new Rectangle(0, 0, 
-                (int)AlterEgo.mSpriteTexture.Width,
-                (int)AlterEgo.mSpriteTexture.Height),
+                AlterEgo.mSpriteTexture.Width,
+                AlterEgo.mSpriteTexture.Height),
                 alterEgoTransform);
             //Test one, search for the rocks on the screen, the LHS coloum rocks;
 

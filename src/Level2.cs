@@ -1445,7 +1445,7 @@ namespace PaintBoll2
 
                 // If the game is transitioning on or off, fade it out to black.
                 if (TransitionPosition > 0)
-                    ScreenManager.FadeBackBufferToBlack((byte)(255 - TransitionAlpha));
+                    ScreenManager.FadeBackBufferToBlack(255 - TransitionAlpha);
             }
         }
 

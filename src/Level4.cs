@@ -173,10 +173,10 @@ namespace PaintBoll2
             gamerScores = ScreenManager.Gamer1Score.ToString() + " : " + ScreenManager.Gamer2Score.ToString();
             // Both players start with the same blob and paintball allowance from ScreenManager.
             BlobsInHandGamer2 = ScreenManager.BlobCount;
-            BlobsInHandGamer1 = (int)ScreenManager.BlobCount;
+            BlobsInHandGamer1 = ScreenManager.BlobCount;
 
-            PaintBallCountGamer1 = (int)ScreenManager.PaintBallCount;
-            PaintBallCountGamer2 = (int)ScreenManager.PaintBallCount;
+            PaintBallCountGamer1 = ScreenManager.PaintBallCount;
+            PaintBallCountGamer2 = ScreenManager.PaintBallCount;
 
             Gamer1 = new Sprite();
             Gamer2 = new Sprite();
@@ -185,11 +185,11 @@ namespace PaintBoll2
             Turret1 = new Sprite();
             Turret2 = new Sprite();
             SplashBar = new Sprite();
-            SplashBar.Scale = (float)1;
+            SplashBar.Scale = 1.0f;
             SplashBar.LoadContent(content, "SplashBar");
 
             SplashColor = new Sprite();
-            SplashColor.Scale = (float)1;
+            SplashColor.Scale = 1.0f;
             SplashColor.LoadContent(content, "SplashColor1");
 
             currentGameState = GameState.LevelInProgress;
@@ -206,8 +206,8 @@ namespace PaintBoll2
             spriteBatch = ScreenManager.SpriteBatch;
 
             Gamer1.LoadContent(content, "Gamer1WithinCrosshair");
-            Gamer1.Scale = (float)1;
-            Gamer1.Position = new Vector2((float)vp.TitleSafeArea.Left + 30, (float)vp.TitleSafeArea.Y + 100);
+            Gamer1.Scale = 1.0f;
+            Gamer1.Position = new Vector2(vp.TitleSafeArea.Left + 30, vp.TitleSafeArea.Y + 100);
             Gamer1Origin = new Vector2(Gamer1.mSpriteTexture.Width / 2, Gamer1.mSpriteTexture.Height / 2);
 
             Gamer1Crosshair = new Sprite();
@@ -218,7 +218,7 @@ namespace PaintBoll2
 
             AlterEgo = new Sprite();
             AlterEgo.LoadContent(content, "CrosshairGamerOne");
-            AlterEgo.Scale = (float)1;
+            AlterEgo.Scale = 1.0f;
             AlterEgo.Position = Gamer1.Position;
             alterEgoOrigin = new Vector2(AlterEgo.mSpriteTexture.Width / 2, AlterEgo.mSpriteTexture.Height / 2);
 
@@ -229,14 +229,14 @@ namespace PaintBoll2
             AlterEgo.mSpriteTexture.GetData(GamerOneTextureData);
 
             Gamer2.LoadContent(content, "Gamer2WithinCrosshair");
-            Gamer2.Scale = (float)1;
-            Gamer2.Position = new Vector2((float)vp.TitleSafeArea.Right - 30, (float)vp.TitleSafeArea.Y + 100);
+            Gamer2.Scale = 1.0f;
+            Gamer2.Position = new Vector2(vp.TitleSafeArea.Right - 30, vp.TitleSafeArea.Y + 100);
             // Gamer 2 starts on the right and faces left, 180 degrees.
             Gamer2Angle = MathHelper.ToRadians(180);
             Gamer2Origin = new Vector2(Gamer2.mSpriteTexture.Width / 2, Gamer2.mSpriteTexture.Height / 2);
 
             Obstacles.LoadContent(content, "Level4_Obstacle");
-            Obstacles.Scale = (float)1;
+            Obstacles.Scale = 1.0f;
             Obstacles.Position = new Vector2(424, 212);
             ObstacleTextureData = new Color[Obstacles.mSpriteTexture.Width * Obstacles.mSpriteTexture.Height];
             Obstacles.mSpriteTexture.GetData(ObstacleTextureData);
@@ -248,26 +248,26 @@ namespace PaintBoll2
             ObstacleRectangle = HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, Obstacles.mSpriteTexture.Width, Obstacles.mSpriteTexture.Height), ObstacleTransform);
 
             Turret1.LoadContent(content, "Turret1");
-            Turret1.Scale = (float)1;
-            Turret1.Position = new Vector2(640, (float)vp.TitleSafeArea.Top + 30);
+            Turret1.Scale = 1.0f;
+            Turret1.Position = new Vector2(640, vp.TitleSafeArea.Top + 30);
             // The rotation pivot sits 37 px into the turret texture rather than at its centre.
             Turret1Origin = new Vector2(37, Turret1.mSpriteTexture.Height / 2);
 
             Turret2.LoadContent(content, "Turret1");
-            Turret2.Scale = (float)1;
-            Turret2.Position = new Vector2(640, (float)vp.TitleSafeArea.Bottom - 30);
+            Turret2.Scale = 1.0f;
+            Turret2.Position = new Vector2(640, vp.TitleSafeArea.Bottom - 30);
             Turret2Origin = new Vector2(37, Turret2.mSpriteTexture.Height / 2);
 
             // These are fixed 70x70 hit boxes. They span X 603 to 673, centred on 638 near the
             // turret's X of 640. The top box runs from 5 px above the safe area to 65 px below it.
-            Turret1Rectangle = new Rectangle((int)603, (int)vp.TitleSafeArea.Top - 5, 70, 70);
-            Turret2Rectangle = new Rectangle((int)603, (int)vp.TitleSafeArea.Bottom - 65, 70, 70);
+            Turret1Rectangle = new Rectangle(603, vp.TitleSafeArea.Top - 5, 70, 70);
+            Turret2Rectangle = new Rectangle(603, vp.TitleSafeArea.Bottom - 65, 70, 70);
 
             BlobSplash.LoadContent(content, "BlobSplash");
-            BlobSplash.Scale = (float)1;
+            BlobSplash.Scale = 1.0f;
 
             SceneBackground = new Sprite();
-            SceneBackground.Scale = (float)1;
+            SceneBackground.Scale = 1.0f;
             SceneBackground.LoadContent(content, "Background4");
             SceneBackground.Position = new Vector2(0, 0);
 
@@ -280,7 +280,7 @@ namespace PaintBoll2
             BlobGamer2.LoadContent(content, "Blob");
 
             CountersBackgroundGamer1 = new Sprite();
-            CountersBackgroundGamer1.Scale = (float)1;
+            CountersBackgroundGamer1.Scale = 1.0f;
             CountersBackgroundGamer1.LoadContent(content, "CountersBackground");
 
             // A thumbnail is only created for a signed-in profile. Draw checks for null before
@@ -290,7 +290,7 @@ namespace PaintBoll2
                 GamerProfile gamer1Profile = Gamer.SignedInGamers[controllingPlayer].GetProfile();
 
                 Gamer1Thumbnail = new Sprite();
-                Gamer1Thumbnail.Scale = (float)0.5;
+                Gamer1Thumbnail.Scale = 0.5f;
                 using (System.IO.Stream picture = gamer1Profile.GetGamerPicture())
                     Gamer1Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
 
@@ -302,11 +302,11 @@ namespace PaintBoll2
             CountersBackgroundGamer1.Position = new Vector2(vp.TitleSafeArea.Left + CountersBackgroundGamer1.mSpriteTexture.Height, vp.TitleSafeArea.Top);
             // The counter text sits 80 px into the background: paintballs 10 px down and blobs 35
             // px down.
-            Gamer1PaintBallCounterPosition = new Vector2((float)CountersBackgroundGamer1.Position.X + 80, (float)CountersBackgroundGamer1.Position.Y + 10);
-            Gamer1BlobCounterPosition = new Vector2((float)CountersBackgroundGamer1.Position.X + 80, (float)CountersBackgroundGamer1.Position.Y + 35);
+            Gamer1PaintBallCounterPosition = new Vector2(CountersBackgroundGamer1.Position.X + 80, CountersBackgroundGamer1.Position.Y + 10);
+            Gamer1BlobCounterPosition = new Vector2(CountersBackgroundGamer1.Position.X + 80, CountersBackgroundGamer1.Position.Y + 35);
 
             CountersBackgroundGamer2 = new Sprite();
-            CountersBackgroundGamer2.Scale = (float)1;
+            CountersBackgroundGamer2.Scale = 1.0f;
             CountersBackgroundGamer2.LoadContent(content, "CountersBackground");
 
             if (Gamer.SignedInGamers[subordinatePlayer] != null)
@@ -314,7 +314,7 @@ namespace PaintBoll2
                 GamerProfile gamer2Profile = Gamer.SignedInGamers[subordinatePlayer].GetProfile();
 
                 Gamer2Thumbnail = new Sprite();
-                Gamer2Thumbnail.Scale = (float)0.5;
+                Gamer2Thumbnail.Scale = 0.5f;
                 using (System.IO.Stream picture = gamer2Profile.GetGamerPicture())
                     Gamer2Thumbnail.mSpriteTexture = Texture2D.FromStream(ScreenManager.graphics.GraphicsDevice, picture);
                 gamer2ThumbnailRectangle = new Rectangle(vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height, vp.TitleSafeArea.Top, CountersBackgroundGamer2.mSpriteTexture.Height, CountersBackgroundGamer2.mSpriteTexture.Height);
@@ -323,12 +323,12 @@ namespace PaintBoll2
             // Mirrors Gamer 1's layout from the right safe edge. The square thumbnail sits at the
             // edge, with the counter background immediately to its left.
             CountersBackgroundGamer2.Position = new Vector2(vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height - CountersBackgroundGamer2.mSpriteTexture.Width, vp.TitleSafeArea.Top);
-            Gamer2PaintBallCounterPosition = new Vector2((float)CountersBackgroundGamer2.Position.X + 80, (float)CountersBackgroundGamer2.Position.Y + 10);
-            Gamer2BlobCounterPosition = new Vector2((float)CountersBackgroundGamer2.Position.X + 80, (float)CountersBackgroundGamer2.Position.Y + 35);
+            Gamer2PaintBallCounterPosition = new Vector2(CountersBackgroundGamer2.Position.X + 80, CountersBackgroundGamer2.Position.Y + 10);
+            Gamer2BlobCounterPosition = new Vector2(CountersBackgroundGamer2.Position.X + 80, CountersBackgroundGamer2.Position.Y + 35);
 
             Fireball gamer1BallOne = new Fireball();
             gamer1BallOne.LoadContent(content, "Ball");
-            gamer1BallOne._fireBall_Life = (int)ScreenManager.BulletLife;
+            gamer1BallOne._fireBall_Life = ScreenManager.BulletLife;
             // Each player has a pool of two bullets, so at most two can be in flight at once.
             // Every ball uses the same "Ball" texture, which is why one pixel array serves all
             // ball tests.
@@ -338,17 +338,17 @@ namespace PaintBoll2
 
             Fireball gamer1BallTwo = new Fireball();
             gamer1BallTwo.LoadContent(content, "Ball");
-            gamer1BallTwo._fireBall_Life = (int)ScreenManager.BulletLife;
+            gamer1BallTwo._fireBall_Life = ScreenManager.BulletLife;
             GamerOneBullets.Add(gamer1BallTwo);
 
             Fireball gamer2BallOne = new Fireball();
             gamer2BallOne.LoadContent(content, "Ball");
-            gamer2BallOne._fireBall_Life = (int)ScreenManager.BulletLife;
+            gamer2BallOne._fireBall_Life = ScreenManager.BulletLife;
             GamerTwoBullets.Add(gamer2BallOne);
 
             Fireball gamer2BallTwo = new Fireball();
             gamer2BallTwo.LoadContent(content, "Ball");
-            gamer2BallTwo._fireBall_Life = (int)ScreenManager.BulletLife;
+            gamer2BallTwo._fireBall_Life = ScreenManager.BulletLife;
             GamerTwoBullets.Add(gamer2BallTwo);
 
             // Every signed-in gamer's presence is set before play starts.
@@ -364,8 +364,8 @@ namespace PaintBoll2
             Turret1.Update(new GameTime(), Vector2.Zero, Vector2.Zero);
             Turret2.Update(new GameTime(), Vector2.Zero, Vector2.Zero);
 
-            Turret1MissileRespawnInterval = (int)ScreenManager.TurretBallRespawnInterval;
-            Turret2MissileRespawnInterval = (int)ScreenManager.TurretBallRespawnInterval;
+            Turret1MissileRespawnInterval = ScreenManager.TurretBallRespawnInterval;
+            Turret2MissileRespawnInterval = ScreenManager.TurretBallRespawnInterval;
 
             // The player rectangles are set up before the first Update. Turret and splash tests
             // can then run before anyone has moved.
@@ -470,13 +470,13 @@ namespace PaintBoll2
                 if ((player1GamePadState.ThumbSticks.Left.Y != 0) || (player1GamePadState.ThumbSticks.Left.X != 0))
                 {
                     //Set this guys forward vector equal to his orientation
-                    float angle = (float)Math.Atan2((double)player1GamePadState.ThumbSticks.Left.Y, -(double)player1GamePadState.ThumbSticks.Left.X);
-                    ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos((double)angle), (float)Math.Sin((double)angle));
+                    float angle = (float)Math.Atan2(player1GamePadState.ThumbSticks.Left.Y, -player1GamePadState.ThumbSticks.Left.X);
+                    ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
 
                     float angleBeforeMove = Gamer1Angle;
 
                     //His turret points at the angle of the movement
-                    Gamer1Angle = (float)Math.Atan2(-(double)player1GamePadState.ThumbSticks.Left.Y, (double)player1GamePadState.ThumbSticks.Left.X);
+                    Gamer1Angle = (float)Math.Atan2(-player1GamePadState.ThumbSticks.Left.Y, player1GamePadState.ThumbSticks.Left.X);
                     // Apply some speed
                     positionVector = ScreenManager.GamerMoveSpeed * ScreenManager.GamerMoveDirection;
 
@@ -507,7 +507,7 @@ namespace PaintBoll2
                 if ((player1GamePadState.ThumbSticks.Right.Y != 0) || (player1GamePadState.ThumbSticks.Right.X != 0))
                 {
                     float angleBeforeAim = Gamer1Angle;
-                    Gamer1Angle = (float)Math.Atan2(-(double)player1GamePadState.ThumbSticks.Right.Y, (double)player1GamePadState.ThumbSticks.Right.X);
+                    Gamer1Angle = (float)Math.Atan2(-player1GamePadState.ThumbSticks.Right.Y, player1GamePadState.ThumbSticks.Right.X);
 
                     // Movement has already been subtracted from Position at this point. Adding
                     // positionVector back gives the position before this frame's move.
@@ -524,14 +524,14 @@ namespace PaintBoll2
                 if ((player2GamePadState.ThumbSticks.Left.Y != 0) || (player2GamePadState.ThumbSticks.Left.X != 0))
                 {
                     //Set this guys forward vector equal to his orientation
-                    float angle = (float)Math.Atan2((double)player2GamePadState.ThumbSticks.Left.Y, -(double)player2GamePadState.ThumbSticks.Left.X);
-                    ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos((double)angle), (float)Math.Sin((double)angle));
+                    float angle = (float)Math.Atan2(player2GamePadState.ThumbSticks.Left.Y, -player2GamePadState.ThumbSticks.Left.X);
+                    ScreenManager.GamerMoveDirection = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
 
                     //Store orientation to revert in case of invalid move
                     float angleBeforeMove = Gamer2Angle;
 
                     //His turret points at the angle of the movement
-                    Gamer2Angle = (float)Math.Atan2(-(double)player2GamePadState.ThumbSticks.Left.Y, (double)player2GamePadState.ThumbSticks.Left.X);
+                    Gamer2Angle = (float)Math.Atan2(-player2GamePadState.ThumbSticks.Left.Y, player2GamePadState.ThumbSticks.Left.X);
 
                     // Apply some speed
                     positionVector = ScreenManager.GamerMoveSpeed * ScreenManager.GamerMoveDirection;
@@ -557,7 +557,7 @@ namespace PaintBoll2
                 if ((player2GamePadState.ThumbSticks.Right.Y != 0) || (player2GamePadState.ThumbSticks.Right.X != 0))
                 {
                     float angleBeforeAim = Gamer2Angle;
-                    Gamer2Angle = (float)Math.Atan2(-(double)player2GamePadState.ThumbSticks.Right.Y, (double)player2GamePadState.ThumbSticks.Right.X);
+                    Gamer2Angle = (float)Math.Atan2(-player2GamePadState.ThumbSticks.Right.Y, player2GamePadState.ThumbSticks.Right.X);
 
                     if (!(goNoGoDecisionGamer2(new Vector2(Gamer2.Position.X + positionVector.X, Gamer2.Position.Y + positionVector.Y))))
                     {
@@ -574,7 +574,7 @@ namespace PaintBoll2
                     {
                         BlobDroppedGamer1 = true;
                         BlobsInHandGamer1--;
-                        Vector2 motion = new Vector2((float)Math.Cos((double)Gamer1Angle), (float)Math.Sin((double)Gamer1Angle));
+                        Vector2 motion = new Vector2((float)Math.Cos(Gamer1Angle), (float)Math.Sin(Gamer1Angle));
                         // A blob's life, which Fireball counts down until the blob turns invisible
                         // and bursts.
                         BlobGamer1._fireBall_Life = 500;
@@ -629,7 +629,7 @@ namespace PaintBoll2
                     {
                         BlobDroppedGamer2 = true;
                         BlobsInHandGamer2--;
-                        Vector2 motion = new Vector2((float)Math.Cos((double)Gamer2Angle), (float)Math.Sin((double)Gamer2Angle));
+                        Vector2 motion = new Vector2((float)Math.Cos(Gamer2Angle), (float)Math.Sin(Gamer2Angle));
                         BlobGamer2._fireBall_Life = 500;
                         BlobGamer2.Fire(Gamer2.Position, BlobSpeed, motion);
                     }
@@ -716,7 +716,7 @@ namespace PaintBoll2
                     if (fireBall.Size.Intersects(GamerTwoRectangle))
                     {
                         isControllerVibrating = true;
-                        GamePad.SetVibration(subordinatePlayer, (float)currentVibration, (float)currentVibration);
+                        GamePad.SetVibration(subordinatePlayer, currentVibration, currentVibration);
                         Gamer2HitLevel += ScreenManager.SplashIncrement;
                         if (Gamer2HitLevel >= 100)
                         {
@@ -790,7 +790,7 @@ namespace PaintBoll2
                     // leaves the count at zero.
                     reloadTime = 150;
                     AudioManager.PlaySound("GunReload");
-                    PaintBallCountGamer1 = (int)ScreenManager.PaintBallCount;
+                    PaintBallCountGamer1 = ScreenManager.PaintBallCount;
                 }
             }
         }
@@ -812,7 +812,7 @@ namespace PaintBoll2
                     if (fireBall.Size.Intersects(GamerOneRectangle))
                     {
                         isControllerVibrating = true;
-                        GamePad.SetVibration(controllingPlayer, (float)currentVibration, (float)currentVibration);
+                        GamePad.SetVibration(controllingPlayer, currentVibration, currentVibration);
                         Gamer1HitLevel += ScreenManager.SplashIncrement;
                         if (Gamer1HitLevel >= 100)
                         {
@@ -874,7 +874,7 @@ namespace PaintBoll2
                 {
                     gun2reloadTime = 150;
                     AudioManager.PlaySound("GunReload");
-                    PaintBallCountGamer2 = (int)ScreenManager.PaintBallCount;
+                    PaintBallCountGamer2 = ScreenManager.PaintBallCount;
                 }
             }
         }
@@ -917,7 +917,7 @@ namespace PaintBoll2
                             ScreenManager.MercuryParticleFired = true;
 
                             isControllerVibrating = true;
-                            GamePad.SetVibration(controllingPlayer, (float)currentVibration, (float)currentVibration);
+                            GamePad.SetVibration(controllingPlayer, currentVibration, currentVibration);
 
                             Gamer1HitLevel += ScreenManager.SplashIncrement;
                             if (Gamer1HitLevel >= 100)
@@ -935,7 +935,7 @@ namespace PaintBoll2
                         ScreenManager.MercuryParticleFired = true;
 
                         isControllerVibrating = true;
-                        GamePad.SetVibration(subordinatePlayer, (float)currentVibration, (float)currentVibration);
+                        GamePad.SetVibration(subordinatePlayer, currentVibration, currentVibration);
 
                         Gamer2HitLevel += ScreenManager.SplashIncrement;
 
@@ -964,10 +964,10 @@ namespace PaintBoll2
                         fireBall.Visible = true;
                         // A turret ball's life, which is longer than a blob's 500.
                         fireBall._fireBall_Life = 700;
-                        Vector2 motion = new Vector2((float)Math.Cos((double)turret1Angle), (float)Math.Sin((double)turret1Angle));
+                        Vector2 motion = new Vector2((float)Math.Cos(turret1Angle), (float)Math.Sin(turret1Angle));
                         fireBall.Fire(Turret1.Position, ScreenManager.TurretBallShootingSpeed, motion);
                         // Rearms the delay before the next ball.
-                        Turret1MissileRespawnInterval = (int)ScreenManager.TurretBallRespawnInterval;
+                        Turret1MissileRespawnInterval = ScreenManager.TurretBallRespawnInterval;
                     }
                     else
                     {
@@ -1012,7 +1012,7 @@ namespace PaintBoll2
                             ScreenManager.MercuryParticleFired = true;
 
                             isControllerVibrating = true;
-                            GamePad.SetVibration(controllingPlayer, (float)currentVibration, (float)currentVibration);
+                            GamePad.SetVibration(controllingPlayer, currentVibration, currentVibration);
 
                             Gamer1HitLevel += ScreenManager.SplashIncrement;
                             if (Gamer1HitLevel >= 100)
@@ -1030,7 +1030,7 @@ namespace PaintBoll2
                         ScreenManager.MercuryParticleFired = true;
 
                         isControllerVibrating = true;
-                        GamePad.SetVibration(subordinatePlayer, (float)currentVibration, (float)currentVibration);
+                        GamePad.SetVibration(subordinatePlayer, currentVibration, currentVibration);
 
                         Gamer2HitLevel += ScreenManager.SplashIncrement;
 
@@ -1053,9 +1053,9 @@ namespace PaintBoll2
                     {
                         fireBall.Visible = true;
                         fireBall._fireBall_Life = 700;
-                        Vector2 motion = new Vector2((float)Math.Cos((double)turret2Angle), (float)Math.Sin((double)turret2Angle));
+                        Vector2 motion = new Vector2((float)Math.Cos(turret2Angle), (float)Math.Sin(turret2Angle));
                         fireBall.Fire(Turret2.Position, ScreenManager.TurretBallShootingSpeed, motion);
-                        Turret2MissileRespawnInterval = (int)ScreenManager.TurretBallRespawnInterval;
+                        Turret2MissileRespawnInterval = ScreenManager.TurretBallRespawnInterval;
                     }
                     else
                     {
@@ -1128,7 +1128,7 @@ namespace PaintBoll2
         /// </summary>
         private void ShootBullet(Sprite Gamer, ref List<Fireball> GamerBullets,float GamerAngle)
         {
-                Vector2 motion = new Vector2((float)Math.Cos((double)GamerAngle), (float)Math.Sin((double)GamerAngle));
+                Vector2 motion = new Vector2((float)Math.Cos(GamerAngle), (float)Math.Sin(GamerAngle));
                 foreach (Fireball bullet in GamerBullets)
                 {
                     if (!bullet.Visible)
@@ -1241,12 +1241,12 @@ namespace PaintBoll2
             spriteBatch.DrawString(ScreenManager.Font, gamerScores, new Vector2(600, vp.TitleSafeArea.Top), Color.White);
 
             CountersBackgroundGamer1.Draw(spriteBatch);
-            spriteBatch.DrawString(spriteFont, PaintBallCountGamer1.ToString(), Gamer1PaintBallCounterPosition, Color.White, 0, Vector2.Zero, (float)0.4, SpriteEffects.None, 0);
-            spriteBatch.DrawString(spriteFont, BlobsInHandGamer1.ToString(), Gamer1BlobCounterPosition, Color.White, 0, Vector2.Zero, (float)0.4, SpriteEffects.None, 0);
+            spriteBatch.DrawString(spriteFont, PaintBallCountGamer1.ToString(), Gamer1PaintBallCounterPosition, Color.White, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0);
+            spriteBatch.DrawString(spriteFont, BlobsInHandGamer1.ToString(), Gamer1BlobCounterPosition, Color.White, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0);
 
             CountersBackgroundGamer2.Draw(spriteBatch);
-            spriteBatch.DrawString(spriteFont, PaintBallCountGamer2.ToString(), Gamer2PaintBallCounterPosition, Color.White, 0, Vector2.Zero, (float)0.4, SpriteEffects.None, 0);
-            spriteBatch.DrawString(spriteFont, BlobsInHandGamer2.ToString(), Gamer2BlobCounterPosition, Color.White, 0, Vector2.Zero, (float)0.4, SpriteEffects.None, 0);
+            spriteBatch.DrawString(spriteFont, PaintBallCountGamer2.ToString(), Gamer2PaintBallCounterPosition, Color.White, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0);
+            spriteBatch.DrawString(spriteFont, BlobsInHandGamer2.ToString(), Gamer2BlobCounterPosition, Color.White, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0);
             spriteBatch.End();
 
             // If the game is transitioning on or off, fade it out to black.
@@ -1293,7 +1293,7 @@ namespace PaintBoll2
             spriteBatch.Draw(Gamer2.mSpriteTexture, Gamer2.Position, null, Color.White, Gamer2Angle, Gamer2Origin, 1, SpriteEffects.None, 0);
 
             {
-                Vector2 BarLocation = new Vector2((float)Gamer1.Position.X - 30, (float)Gamer1.Position.Y - 60);
+                Vector2 BarLocation = new Vector2(Gamer1.Position.X - 30, Gamer1.Position.Y - 60);
                 spriteBatch.Draw(SplashBar.mSpriteTexture, BarLocation, Color.White);
 
                 // The coloured fill is stretched to HitLevel pixels wide over the bar background.
@@ -1301,7 +1301,7 @@ namespace PaintBoll2
                 spriteBatch.Draw(SplashColor.mSpriteTexture, new Rectangle((int)BarLocation.X, (int)BarLocation.Y,
                     Gamer1HitLevel, SplashColor.mSpriteTexture.Height), Color.White);
 
-                BarLocation = new Vector2((float)Gamer2.Position.X - 30, (float)Gamer2.Position.Y - 60);
+                BarLocation = new Vector2(Gamer2.Position.X - 30, Gamer2.Position.Y - 60);
                 spriteBatch.Draw(SplashBar.mSpriteTexture, BarLocation, Color.White);
 
                 spriteBatch.Draw(SplashColor.mSpriteTexture, new Rectangle((int)BarLocation.X, (int)BarLocation.Y,
@@ -1324,12 +1324,12 @@ namespace PaintBoll2
                 spriteBatch.Draw(Turret2.mSpriteTexture, Turret2.Position, null, Color.White, turret2Angle, Turret2Origin, 1, SpriteEffects.None, 0);
 
                 CountersBackgroundGamer1.Draw(spriteBatch);
-                spriteBatch.DrawString(spriteFont, PaintBallCountGamer1.ToString(), Gamer1PaintBallCounterPosition, Color.White, 0, Vector2.Zero, (float)0.4, SpriteEffects.None,0);
-                spriteBatch.DrawString(spriteFont, BlobsInHandGamer1.ToString(), Gamer1BlobCounterPosition, Color.White, 0, Vector2.Zero, (float)0.4, SpriteEffects.None, 0);
+                spriteBatch.DrawString(spriteFont, PaintBallCountGamer1.ToString(), Gamer1PaintBallCounterPosition, Color.White, 0, Vector2.Zero, 0.4f, SpriteEffects.None,0);
+                spriteBatch.DrawString(spriteFont, BlobsInHandGamer1.ToString(), Gamer1BlobCounterPosition, Color.White, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0);
 
                 CountersBackgroundGamer2.Draw(spriteBatch);
-                spriteBatch.DrawString(spriteFont, PaintBallCountGamer2.ToString(), Gamer2PaintBallCounterPosition, Color.White, 0, Vector2.Zero, (float)0.4, SpriteEffects.None, 0);
-                spriteBatch.DrawString(spriteFont, BlobsInHandGamer2.ToString(), Gamer2BlobCounterPosition, Color.White, 0, Vector2.Zero, (float)0.4, SpriteEffects.None, 0);
+                spriteBatch.DrawString(spriteFont, PaintBallCountGamer2.ToString(), Gamer2PaintBallCounterPosition, Color.White, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0);
+                spriteBatch.DrawString(spriteFont, BlobsInHandGamer2.ToString(), Gamer2BlobCounterPosition, Color.White, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0);
                 
                 spriteBatch.DrawString(ScreenManager.Font, gamerScores, new Vector2(600, vp.TitleSafeArea.Top), Color.White);
 
@@ -1354,8 +1354,8 @@ namespace PaintBoll2
         /// </summary>
         private void resetControllerVibration()
         {
-            GamePad.SetVibration(controllingPlayer, (float)0, (float)0);
-            GamePad.SetVibration(subordinatePlayer, (float)0, (float)0);
+            GamePad.SetVibration(controllingPlayer, 0f, 0f);
+            GamePad.SetVibration(subordinatePlayer, 0f, 0f);
 
             isControllerVibrating = false;
             vibrationCounter = 10;

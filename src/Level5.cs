@@ -390,7 +390,7 @@ namespace PaintBoll2
 
             // The counters start one background height right of the title-safe left edge. That
             // leaves a square of the same height for player 1's thumbnail.
-            CountersBackgroundGamer1.Position = new Vector2((int)(vp.TitleSafeArea.Left + (1 * CountersBackgroundGamer1.mSpriteTexture.Height)), (int)vp.TitleSafeArea.Top);
+            CountersBackgroundGamer1.Position = new Vector2(vp.TitleSafeArea.Left + CountersBackgroundGamer1.mSpriteTexture.Height, vp.TitleSafeArea.Top);
 
             // 1. Paintball Counter
             Gamer1PaintBallCounterPosition = new Vector2(CountersBackgroundGamer1.Position.X + 80, CountersBackgroundGamer1.Position.Y + 10);
@@ -420,7 +420,7 @@ namespace PaintBoll2
 
             // Player 2's counters sit mirrored against the right edge: the background width plus a
             // square of thumbnail room in from it.
-            CountersBackgroundGamer2.Position = new Vector2(vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height - CountersBackgroundGamer2.mSpriteTexture.Width, (int)vp.TitleSafeArea.Top);
+            CountersBackgroundGamer2.Position = new Vector2(vp.TitleSafeArea.Right - CountersBackgroundGamer2.mSpriteTexture.Height - CountersBackgroundGamer2.mSpriteTexture.Width, vp.TitleSafeArea.Top);
 
             // 3. Paintball Counter
             Gamer2PaintBallCounterPosition = new Vector2(CountersBackgroundGamer2.Position.X + 80, CountersBackgroundGamer2.Position.Y + 10);

@@ -68,7 +68,7 @@ namespace PaintBoll2
                 isThereAPurchaseIssue = false;
             }
             // Iterate through the controllers.
-            for (PlayerIndex index = (PlayerIndex)0; ((int)index) <= 3; index++)
+            for (PlayerIndex index = PlayerIndex.One; index <= PlayerIndex.Four; index++)
             {
                 // Input is ignored until Update has set timeToMoveOn, so a button held from the
                 // previous screen does not trigger a purchase or exit straight away.
@@ -280,8 +280,8 @@ namespace PaintBoll2
                 throw new ArgumentNullException("input");
 
             // Look for input from any player.
-            for (PlayerIndex index = (PlayerIndex)0;
-                ((int)index) <= 3; index++)
+            for (PlayerIndex index = PlayerIndex.One;
+                index <= PlayerIndex.Four; index++)
             {
                 // Grab the current controller state.
                 GamePadState currentState =
