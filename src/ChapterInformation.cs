@@ -124,8 +124,7 @@ namespace PaintBoll2
             // Centres the background from the raw texture size, ignoring Scale. For example, an
             // 800x480 viewport with a 600x400 texture gives (100, 40); integer division drops odd
             // halves.
-            Vector2 MenuScreenPosition = new Vector2((viewport.Width - MenuBlock.mSpriteTexture.Width) / 2, (viewport.Height - MenuBlock.mSpriteTexture.Height) / 2);
-            MenuBlock.Position = MenuScreenPosition; //put in the middle
+            MenuBlock.Position = new Vector2((viewport.Width - MenuBlock.mSpriteTexture.Width) / 2, (viewport.Height - MenuBlock.mSpriteTexture.Height) / 2); //put in the middle
 
             // Text offsets are relative to the centred background, so the text follows it on any
             // viewport size.

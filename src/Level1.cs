@@ -444,7 +444,7 @@ namespace PaintBoll2
                 Matrix.CreateTranslation(new Vector3(455, 531, 0.0f));
             //Obstacle 3
             Rect3Transform = Matrix.CreateTranslation(new Vector3(-RectTwoCones.Origin, 0.0f)) *
-                Matrix.CreateTranslation(new Vector3(894, 303, 0.0f));
+                Matrix.CreateTranslation(new Vector3(RectTwoCones.Position, 0.0f));
 
             // Create sprites for Gamer 2
             Gamer2.LoadContent(content, @"Gamer2WithinCrosshair");

@@ -304,18 +304,14 @@ namespace PaintBoll2
 
             Turret1.LoadContent(content, "Turret1");
             Turret1.Scale = 1;
-            float turretx = 500;
-            float turrety = 100;
-            Turret1.Position = new Vector2(turretx, turrety);
+            Turret1.Position = new Vector2(500, 100);
             // The x origin of 37 is a fixed pivot inside the turret texture, not its centre, so
             // the turret turns about that point.
             Turret1Origin = new Vector2(37, Turret1.mSpriteTexture.Height / 2);
 
             Turret2.LoadContent(content, "Turret1");
             Turret2.Scale = 1;
-            turretx = 500;
-            turrety = 600;
-            Turret2.Position = new Vector2(turretx, turrety);
+            Turret2.Position = new Vector2(500, 600);
             Turret2Origin = new Vector2(37, Turret2.mSpriteTexture.Height / 2);
 
 
@@ -537,8 +533,7 @@ namespace PaintBoll2
                     positionVector = ScreenManager.GamerMoveSpeed * ScreenManager.GamerMoveDirection;
 
                     // go/no-go decision for gamer
-                    bool goDecision = goNoGoDecisionGamer1(Gamer1.Position - positionVector);
-                    if (goDecision)
+                    if (goNoGoDecisionGamer1(Gamer1.Position - positionVector))
                     {
                         Gamer1.Position -= positionVector;
 
@@ -574,9 +569,8 @@ namespace PaintBoll2
                         player1GamePadState.ThumbSticks.Right.X);
 
                     // check whether gamer touches boundary - but only if the gamer is not moving otherwise
-                    bool turnDecision = goNoGoDecisionGamer1(new Vector2(Gamer1.Position.X + positionVector.X,
-                        Gamer1.Position.Y + positionVector.Y));
-                    if (!turnDecision)
+                    if (!goNoGoDecisionGamer1(new Vector2(Gamer1.Position.X + positionVector.X,
+                        Gamer1.Position.Y + positionVector.Y)))
                     {
                         Gamer1Angle = holdCurrentAngle;
                     }
@@ -601,8 +595,7 @@ namespace PaintBoll2
                     positionVector = ScreenManager.GamerMoveSpeed * ScreenManager.GamerMoveDirection;
 
                     // go/no-go decision for gamer
-                    bool goDecision = goNoGoDecisionGamer2(Gamer2.Position - positionVector);
-                    if (goDecision)
+                    if (goNoGoDecisionGamer2(Gamer2.Position - positionVector))
                     {
                         // update position, boundaries and check against boundaries
                         Gamer2.Position -= positionVector;
@@ -637,9 +630,8 @@ namespace PaintBoll2
                         player2GamePadState.ThumbSticks.Right.X);
 
                     // check whether gamer touches boundary - but only if the gamer is not moving otherwise
-                    bool turnDecision = goNoGoDecisionGamer2(new Vector2(Gamer2.Position.X + positionVector.X,
-                        Gamer2.Position.Y + positionVector.Y));
-                    if (!turnDecision)
+                    if (!goNoGoDecisionGamer2(new Vector2(Gamer2.Position.X + positionVector.X,
+                        Gamer2.Position.Y + positionVector.Y)))
                     {
                         Gamer2Angle = holdCurrentAngle;
                     }
@@ -901,7 +893,7 @@ namespace PaintBoll2
 
                     ball.Update(theGameTime);
                     Matrix ballTransform = Matrix.CreateTranslation(new Vector3(ball.Position, 0.0f));
-                    Rectangle ballRect = HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, ball.mSpriteTexture.Width,
+                    HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, ball.mSpriteTexture.Width,
                         ball.mSpriteTexture.Height), ballTransform);
 
                     // Turret balls use a rectangle test followed by a per-pixel test. Gamer balls
@@ -1017,7 +1009,7 @@ namespace PaintBoll2
 
                     ball.Update(theGameTime);
                     Matrix ballTransform = Matrix.CreateTranslation(new Vector3(ball.Position, 0.0f));
-                    Rectangle ballRect = HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, ball.mSpriteTexture.Width,
+                    HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, ball.mSpriteTexture.Width,
                         ball.mSpriteTexture.Height), ballTransform);
 
                     if (ball.Size.Intersects(GamerOneRectangle))
@@ -1425,7 +1417,7 @@ namespace PaintBoll2
                 if (Gamer1Thumbnail != null)
                 {
                     spriteBatch.Draw(Gamer1Thumbnail.mSpriteTexture, gamer1ThumbnailRectangle, null,
-                        new Color(255, 255, 255));
+                        Color.White);
                 }
 
                 // Draw gamer profile and paint ball counter
@@ -1436,7 +1428,7 @@ namespace PaintBoll2
                 if (Gamer2Thumbnail != null)
                 {
                     spriteBatch.Draw(Gamer2Thumbnail.mSpriteTexture, gamer2ThumbnailRectangle, null,
-                        new Color(255, 255, 255));
+                        Color.White);
                 }
 
 

@@ -706,9 +706,7 @@ namespace PaintBoll2
                     fireBall.Update(theGameTime);
 
                     Matrix ballTransform = Matrix.CreateTranslation(new Vector3(fireBall.Position, 0.0f));
-                    Rectangle ballRectangle = new Rectangle();
-
-                    ballRectangle = HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, fireBall.mSpriteTexture.Width, fireBall.mSpriteTexture.Height), ballTransform);
+                    HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, fireBall.mSpriteTexture.Width, fireBall.mSpriteTexture.Height), ballTransform);
 
                     // The tests are chained with else-if, so in one update a bullet resolves
                     // against at most one thing. A player hit takes priority over the obstacle and
@@ -805,9 +803,7 @@ namespace PaintBoll2
 
                     Matrix ballTransform = Matrix.CreateTranslation(new Vector3(fireBall.Position, 0.0f));
                    
-                    Rectangle ballRectangle = new Rectangle();
-
-                    ballRectangle = HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, fireBall.mSpriteTexture.Width, fireBall.mSpriteTexture.Height), ballTransform);
+                    HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, fireBall.mSpriteTexture.Width, fireBall.mSpriteTexture.Height), ballTransform);
 
                     if (fireBall.Size.Intersects(GamerOneRectangle))
                     {
@@ -890,9 +886,7 @@ namespace PaintBoll2
                     fireBall.Update(theGameTime);
 
                     Matrix ballTransform = Matrix.CreateTranslation(new Vector3(fireBall.Position, 0.0f));
-                    Rectangle ballRectangle = new Rectangle();
-
-                    ballRectangle = HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, fireBall.mSpriteTexture.Width, fireBall.mSpriteTexture.Height), ballTransform);
+                    HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, fireBall.mSpriteTexture.Width, fireBall.mSpriteTexture.Height), ballTransform);
 
                     // The obstacle is tested first. A ball inside the obstacle rectangle is never
                     // tested against the players that frame, even when it misses the obstacle's
@@ -988,9 +982,7 @@ namespace PaintBoll2
                     fireBall.Update(theGameTime);
 
                     Matrix ballTransform = Matrix.CreateTranslation(new Vector3(fireBall.Position, 0.0f));
-                    Rectangle ballRectangle = new Rectangle();
-
-                    ballRectangle = HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, fireBall.mSpriteTexture.Width, fireBall.mSpriteTexture.Height), ballTransform);
+                    HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, fireBall.mSpriteTexture.Width, fireBall.mSpriteTexture.Height), ballTransform);
 
                     if (fireBall.Size.Intersects(ObstacleRectangle))
                     {

@@ -962,8 +962,8 @@ namespace PaintBoll2
 
                     // Rectangle Solution balls
                     Matrix ballTransform = Matrix.CreateTranslation(new Vector3(ball.Position, 0.0f));
-                    // ballRectangle is worked out here, but the tests below use ball.Size.
-                    Rectangle ballRectangle = HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, ball.mSpriteTexture.Width, ball.mSpriteTexture.Height), ballTransform);
+                    // The returned rectangle is discarded; the tests below use ball.Size.
+                    HelperClass.CalculateBoundingRectangle(new Rectangle(0, 0, ball.mSpriteTexture.Width, ball.mSpriteTexture.Height), ballTransform);
 
                     // For gamer one
                     if (ball.Size.Intersects(GamerOneRectangle))

@@ -536,8 +536,8 @@ namespace PaintBoll2
                 if(HoldAX < 0)
                 {
                     // Shift button positions
-                    AButtonPos = ButtonAPositions[random.Next(7)];
-                    XButtonPos = ButtonXPositions[random.Next(6)];
+                    AButtonPos = ButtonAPositions[random.Next(ButtonAPositions.Count)];
+                    XButtonPos = ButtonXPositions[random.Next(ButtonXPositions.Count)];
 
                     ButtonA.Position = AButtonPos;
                     ButtonX.Position = XButtonPos;

@@ -86,8 +86,7 @@ namespace PaintBoll2
 
             for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
             {
-                GamePadState GamePadStateTemp = GamePad.GetState(i);
-                if (GamePadStateTemp.IsButtonDown(Buttons.LeftThumbstickLeft) || GamePad.GetState(i).IsButtonDown(Buttons.LeftThumbstickRight) || GamePad.GetState(i).IsButtonDown(Buttons.DPadLeft) || GamePad.GetState(i).IsButtonDown(Buttons.DPadRight))
+                if (GamePad.GetState(i).IsButtonDown(Buttons.LeftThumbstickLeft) || GamePad.GetState(i).IsButtonDown(Buttons.LeftThumbstickRight) || GamePad.GetState(i).IsButtonDown(Buttons.DPadLeft) || GamePad.GetState(i).IsButtonDown(Buttons.DPadRight))
                     activeController = i;
 
                 else if (GamePad.GetState(i).Buttons.A == ButtonState.Pressed)
@@ -269,8 +268,7 @@ namespace PaintBoll2
                 MenuBlock.LoadContent(content, "MainMenuAfterPurchase");
                                     
             // Centered on the viewport, e.g. a 1280-wide view and 1000-wide texture give x = 140.
-            Vector2 spawnSpritePosition = new Vector2((viewPort.Width - MenuBlock.mSpriteTexture.Width) / 2, (viewPort.Height - MenuBlock.mSpriteTexture.Height) / 2);
-            MenuBlock.Position = spawnSpritePosition;
+            MenuBlock.Position = new Vector2((viewPort.Width - MenuBlock.mSpriteTexture.Width) / 2, (viewPort.Height - MenuBlock.mSpriteTexture.Height) / 2);
 
             MenuBlockBackground = new Sprite();
             MenuBlockBackground.Scale = 1f;

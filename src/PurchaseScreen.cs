@@ -113,8 +113,7 @@ namespace PaintBoll2
             MenuBlock.LoadContent(content, "Upsell");
             // Centring uses the texture's own size, so with Scale 1 the image sits in the middle
             // of the viewport; integer division can leave it one pixel off.
-            Vector2 pos = new Vector2((viewport.Width - MenuBlock.mSpriteTexture.Width) / 2, (viewport.Height - MenuBlock.mSpriteTexture.Height) / 2);
-            MenuBlock.Position = pos;
+            MenuBlock.Position = new Vector2((viewport.Width - MenuBlock.mSpriteTexture.Width) / 2, (viewport.Height - MenuBlock.mSpriteTexture.Height) / 2);
 
             spriteBatch = ScreenManager.SpriteBatch;
         }
