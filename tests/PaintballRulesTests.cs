@@ -9,7 +9,7 @@ using static PaintBoll2.Tests.ChapterPlay;
 namespace PaintBoll2.Tests
 {
     /// <summary>
-    /// Issue 4's rules of Fireball and HelperClass, through the chapter where each is reached. One
+    /// The rules of Fireball and HelperClass, through the chapter where each is reached. One
     /// game update is 1/60 s of game time (fixed time step).
     /// </summary>
     public class PaintballRulesTests
